@@ -8,7 +8,7 @@ namespace EmberGrove
         private async System.Threading.Tasks.Task<bool> FlushCoop() {
             if (!coopActive || coopConflict) return false;
             try {
-                string pending = PlayerPrefs.GetString("Evdedor.Coop.v1.pending", "");
+                string pending = PlayerPrefs.GetString("Yubelonia.Coop.v1.pending", "");
                 // A leftover pending request is resent as stored, so its revision and snapshot may
                 // be older than the current save; coopDirty below catches the difference.
                 CoopRequest req = pending.Length > 0
@@ -21,19 +21,19 @@ namespace EmberGrove
                 // The request is persisted before sending, so if the app quits or the send throws,
                 // the next flush resends the same request, including its writeid, instead of
                 // building a new one.
-                PlayerPrefs.SetString("Evdedor.Coop.v1.pending", JsonUtility.ToJson(req));
+                PlayerPrefs.SetString("Yubelonia.Coop.v1.pending", JsonUtility.ToJson(req));
                 PlayerPrefs.Save();
                 CoopReply reply = await CoopSend(req);
                 coopRevision = reply.revision;
                 coopState = reply;
                 // The pending copy is dropped only after a reply arrives, so a failed send leaves
                 // it in place for retry.
-                PlayerPrefs.DeleteKey("Evdedor.Coop.v1.pending");
-                PlayerPrefs.SetInt("Evdedor.Coop.v1.revision", coopRevision);
+                PlayerPrefs.DeleteKey("Yubelonia.Coop.v1.pending");
+                PlayerPrefs.SetInt("Yubelonia.Coop.v1.revision", coopRevision);
                 // The save may have changed while the request was in flight; comparing against the
                 // sent snapshot keeps coopDirty set so another flush follows.
                 coopDirty = PlayerPrefs.GetString(ActiveSaveKey) != req.snapshot;
-                PlayerPrefs.SetInt("Evdedor.Coop.v1.dirty", coopDirty ? 1 : 0);
+                PlayerPrefs.SetInt("Yubelonia.Coop.v1.dirty", coopDirty ? 1 : 0);
                 PlayerPrefs.Save();
                 coopMessage = "서버 저장 완료";
                 return true;
@@ -132,14 +132,14 @@ namespace EmberGrove
                 // Logging in or recovering replaces the coop key, which would orphan unsent data,
                 // so they are refused while a dirty flag or pending request exists on this device.
                 // Registering keeps the current key, so it is allowed.
-                if (op != "account_register" && (PlayerPrefs.GetInt("Evdedor.Coop.v1.dirty",0) != 0 || PlayerPrefs.GetString("Evdedor.Coop.v1.pending","").Length > 0))
+                if (op != "account_register" && (PlayerPrefs.GetInt("Yubelonia.Coop.v1.dirty",0) != 0 || PlayerPrefs.GetString("Yubelonia.Coop.v1.pending","").Length > 0))
                     throw new Exception("이 기기에 미전송 저장이 있어요. 먼저 기존 협동 저장으로 접속해 저장을 완료해 주세요.");
                 CoopReply r = await CoopSend(new CoopRequest { op = op, username = accountUser, password = accountPassword, recovery = accountRecovery.Trim(), key = coopKey });
                 if (op == "account_register") { newRecovery = r.recovery; accountMessage = "현재 집·농장·돈을 아이디에 연결했어요. 아래 복구 코드를 따로 보관하세요."; }
                 else {
                     // A new key points to a different save, so the cached state, revision and
                     // village code from the old key are removed.
-                    coopKey = r.key; PlayerPrefs.SetString("Evdedor.Coop.v1.key", coopKey); PlayerPrefs.DeleteKey("Evdedor.Coop.v1.cache"); PlayerPrefs.DeleteKey("Evdedor.Coop.v1.revision"); PlayerPrefs.DeleteKey("Evdedor.Coop.v1.code"); PlayerPrefs.Save();
+                    coopKey = r.key; PlayerPrefs.SetString("Yubelonia.Coop.v1.key", coopKey); PlayerPrefs.DeleteKey("Yubelonia.Coop.v1.cache"); PlayerPrefs.DeleteKey("Yubelonia.Coop.v1.revision"); PlayerPrefs.DeleteKey("Yubelonia.Coop.v1.code"); PlayerPrefs.Save();
                     newRecovery = r.recovery; accountMessage = op == "account_recover" ? "비밀번호를 바꿨어요. 새 복구 코드를 보관한 후 돌아가 저장을 이어 하세요." : "로그인 완료";
                     load = op == "account_login";
                 }

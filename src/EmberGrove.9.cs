@@ -377,7 +377,7 @@ public sealed partial class EmberGrove : MonoBehaviour
     async System.Threading.Tasks.Task<PartyState> PartySend(PartyRequest input)
     {
         using(StringContent body=new StringContent(JsonUtility.ToJson(input),Encoding.UTF8,"application/json"))
-        using(HttpResponseMessage response=await partyHttp.PostAsync("https://party.example/yubelonia/api/party",body))
+        using(HttpResponseMessage response=await partyHttp.PostAsync(Environment.GetEnvironmentVariable("EMBERGROVE_PARTY_URL")??"https://party.example/yubelonia/api/party",body))
         {
             string raw=await response.Content.ReadAsStringAsync();
             // Replies longer than 200000 characters are rejected before parsing. The exception

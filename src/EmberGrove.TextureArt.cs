@@ -54,7 +54,7 @@ namespace EmberGrove
         private void BuildPlayerEstate()
         {
             BuildEstatePlots();
-            if (progress.personalHome > 0) Cottage(HomePoint, 3.6f + progress.personalHome * 0.18f, true);
+            if (progress.personalHome > 0) Cottage(HomePoint, 3.6f + progress.personalHome * 0.18f, true, -1);
             if (progress.warehouse > 0) ArtProp(5, new Vector2(19, -5), 2.6f);
             RefreshFarm();
         }
@@ -337,7 +337,7 @@ namespace EmberGrove
         {
             request.key = coopKey;
             using var body = new StringContent(JsonUtility.ToJson(request), Encoding.UTF8, "application/json");
-            using var response = await coopHttp.PostAsync("https://games.example/yubelonia/api/coop", body);
+            using var response = await coopHttp.PostAsync(Environment.GetEnvironmentVariable("EMBERGROVE_COOP_URL") ?? "https://games.example/yubelonia/api/coop", body);
             string text = await response.Content.ReadAsStringAsync();
             // Very large replies are rejected before parsing.
             if (text.Length > 600000) throw new Exception("저장 응답이 너무 큽니다.");

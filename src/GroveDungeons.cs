@@ -1,3 +1,4 @@
+using static EmberGrove.EmberGrove;
 using UnityEngine;
 namespace EmberGrove
 {

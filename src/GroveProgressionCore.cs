@@ -1,3 +1,4 @@
+using static EmberGrove.EmberGrove;
 using System; using UnityEngine;
 namespace EmberGrove {
 public static class GroveProgression {
