@@ -75,7 +75,10 @@ namespace UnityEngine
             if (SynchronizationContext.Current != context) SynchronizationContext.SetSynchronizationContext(context);
         }
 
-        static void Log(string where, Exception e) { Console.Error.WriteLine("exception in " + where + ": " + e); }
+        // How many exceptions the game's callbacks, coroutines and continuations threw since Reset.
+        public static int Errors { get; private set; }
+
+        static void Log(string where, Exception e) { Errors++; Console.Error.WriteLine("exception in " + where + ": " + e); }
 
         static void Call(Action message)
         {
@@ -247,7 +250,7 @@ namespace UnityEngine
         }
 
         // Destroy every object (no callbacks), drop coroutines and posted continuations, clear input
-        // and records, Time back to 0, QuitRequested false; PlayerPrefs reloaded from the data folder.
+        // and records, Time back to 0, QuitRequested false, Random seeded alike; PlayerPrefs reloaded from the data folder.
         public static void Reset()
         {
             foreach (GameObject go in objects)
@@ -281,6 +284,8 @@ namespace UnityEngine
             frame = 0;
             Time.time = Time.unscaledTime = 0;
             quitRequested = false;
+            Errors = 0;
+            Random.source = new System.Random(0);
             Resources.Clear();
             Application.openedUrls.Clear();
             PlayerPrefs.Reload();

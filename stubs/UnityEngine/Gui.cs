@@ -21,12 +21,11 @@ namespace UnityEngine
     {
         // The pass after a click's MouseDown, and an event some control has taken.
         internal const EventType MouseUp = (EventType)1, Used = (EventType)12;
-        static readonly Event idle = new Event(EventType.Repaint);
         internal static Event pass;
 
         internal Event(EventType type) { this.type = type; }
 
-        public static Event current => pass ?? idle;
+        public static Event current => pass ?? new Event(EventType.Repaint);
 
         public EventType type { get; private set; }
 
@@ -269,7 +268,8 @@ namespace UnityEngine
 
         public static string PasswordField(Rect position, string password, char maskChar, int maxLength, GUIStyle style) { return DoField(position, password, maxLength, maskChar); }
 
-        // A click gives the field keyboard focus; typed text lands in the focused field at its next pass.
+        // A click gives the field keyboard focus; typed text lands in the focused field in the frame's
+        // Repaint pass, after any click has moved the focus.
         static string DoField(Rect position, string text, int maxLength, char? mask)
         {
             int id = fields++;
@@ -277,7 +277,7 @@ namespace UnityEngine
             Rect screen = ToScreen(position);
             text = text ?? "";
             if (Clicked(e, screen)) { focusedField = id; focusedRect = screen; e.Use(); }
-            if (typed != null && focusedField == id && focusedRect.Same(screen) && enabled)
+            if (typed != null && e.type == EventType.Repaint && focusedField == id && focusedRect.Same(screen) && enabled)
             {
                 var s = new StringBuilder(text);
                 foreach (char c in typed)

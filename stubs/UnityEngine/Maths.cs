@@ -376,7 +376,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        static readonly System.Random source = new System.Random();
+        internal static System.Random source = new System.Random();
 
         // 0..1, both ends included.
         public static float value => (float)(source.Next(0, 16777217) / 16777216.0);

@@ -178,6 +178,7 @@ namespace UnityEngine
             if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return true;
             if (t.IsArray || IsList(t) || typeof(Object).IsAssignableFrom(t)) return false;
             if (t.IsValueType && t.Namespace == "UnityEngine") return true;
+            if (t.Assembly == typeof(object).Assembly) return false;
             return t.IsDefined(typeof(SerializableAttribute), false);
         }
 
