@@ -85,6 +85,23 @@ namespace EmberGrove.Tests
         }
 
         [Fact]
+        public void ABrokenSaveStartsAFreshJourney()
+        {
+            string data;
+            using (var first = new Game())
+            {
+                PlayerPrefs.SetString("Grove.Save.v1", "{\"level\":7,\"gold\":");
+                PlayerPrefs.Save();
+                data = first.Data;
+            }
+            using var game = new Game(data: data);
+            game.Press("이어서 모험하기");
+            Assert.Contains("1 / 3", game.Screen);
+            game.Press("닫기");
+            Assert.Equal(1, game.Saved.level);
+        }
+
+        [Fact]
         public void WalkingMovesThePlayerAndTheCameraIntoTheOpenWorld()
         {
             using var game = Game.Started();
