@@ -61,6 +61,7 @@ public sealed partial class EmberGrove : MonoBehaviour
    weaponTrail.useWorldSpace=true;weaponTrail.positionCount=14;weaponTrail.sortingOrder=199;
    weaponTrail.startWidth=.24f;weaponTrail.endWidth=.015f;
   }
+  heldWeapon.SetActive(true);
   // The sprite is only rebuilt when the weapon type or tier changes; the old sprite is destroyed
   // first so each change does not leak one.
   if(visualWeapon!=progress.weaponType||visualTier!=progress.weaponTier)
