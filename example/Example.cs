@@ -52,8 +52,12 @@ public static class Example
                     break;
                 case "click":
                 case "rclick":
-                    EngineHost.Click(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture), words[0] == "rclick");
+                    EngineHost.Click(Coordinate(words[1]), Coordinate(words[2]), words[0] == "rclick");
                     EngineHost.Frames(2);
+                    break;
+                case "drag":
+                    EngineHost.Drag(Coordinate(words[1]), Coordinate(words[2]), Coordinate(words[3]), Coordinate(words[4]), 20);
+                    EngineHost.Frame();
                     break;
                 case "type":
                     // "\b" in the text deletes one character.
@@ -104,6 +108,8 @@ public static class Example
         Camera camera = Camera.main;
         if (camera != null) output.WriteLine("camera @" + Number(camera.transform.position.x) + "," + Number(camera.transform.position.y));
     }
+
+    static float Coordinate(string word) { return float.Parse(word, CultureInfo.InvariantCulture); }
 
     static string Number(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
 }

@@ -31,6 +31,8 @@ namespace EmberGrove
             // These bounds match the editor's panels: the left toolbar ends at 240, the top bar at
             // 72 and the bottom bar at 732. Pointer input outside them is ignored.
             Vector2 p = MapMouseCanvas(); bool inMap = p.x > 248f && p.x < 1280f && p.y > 72f && p.y < 732f;
+            // A press on a selected habitat's count buttons, which lie inside the map area, is left to the GUI.
+            if (mapSelected != null && mapGroups.TryGetValue(mapSelected, out MapGroup habitat) && habitat.kind >= 7 && new Rect(265f, 680f, 273f, 44f).Contains(p)) inMap = false;
             if (!pointerDown) mapDragging = false;
             if (!inMap)
             {

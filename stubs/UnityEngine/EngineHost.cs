@@ -313,6 +313,16 @@ namespace UnityEngine
             clickRight = right;
         }
 
+        // A left-button drag on the canvas: pressed at the first point (that frame's GUI gets the
+        // click), held while the pointer moves to the second over the given frames, then released.
+        public static void Drag(float x1, float y1, float x2, float y2, int frames)
+        {
+            Click(x1, y1);
+            holds[Mouse.current.leftButton] = frames + 1;
+            for (int i = 1; i <= frames; i++) { Frame(); MoveMouse(x1 + (x2 - x1) * i / frames, y1 + (y2 - y1) * i / frames); }
+            Frame();
+        }
+
         public static void MoveMouse(float x, float y) { mouseTo = new Vector2(x, UnityEngine.Screen.height - y); }
 
         public static void Scroll(float y) { scrollBy += y; }
