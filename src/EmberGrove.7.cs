@@ -91,8 +91,9 @@ namespace EmberGrove
                 if (Vector2.Distance(target, enemies[i].position) < (spellType == 1 || spellType == 3 ? 2.8f : 2f))
                 {
                     if (spellType == 1) enemies[i].slowTime = 3f;
+                    Enemy hit = enemies[i];
                     DamageEnemy(enemies[i], (spellType >= 3 ? GroveProgression.Damage(progress) + 3 : 2 + progress.weaponTier + progress.intellect * 2 + GroveCuisine.MagicBonus(progress) + (spellType == 0 ? 2 : 0)), (enemies[i].position - position).normalized, color);
-                    inspectedMonster = enemies[i].hp > 0 ? enemies[i] : null;
+                    inspectedMonster = hit.hp > 0 ? hit : null;
                 }
             }
         }
