@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 using Progress = EmberGrove.EmberGrove.Progress;
@@ -54,6 +56,24 @@ namespace EmberGrove.Tests
             Drawn found = EngineHost.Screen.FirstOrDefault(d => d.Kind == "button" && d.Enabled && d.Text.Contains(button));
             Assert.True(found != null, "no button " + button + " in\n" + Screen);
             Do("click " + (found.Rect.x + found.Rect.width / 2) + " " + (found.Rect.y + found.Rect.height / 2));
+        }
+
+        /// <summary>Steps frames until the screen shows the text, as an awaited reply arrives.</summary>
+        public string Until(string text, double seconds = 10)
+        {
+            var clock = Stopwatch.StartNew();
+            string screen = Screen;
+            while (!screen.Contains(text) && clock.Elapsed.TotalSeconds < seconds) { Thread.Sleep(10); Do("frames 6"); screen = Screen; }
+            Assert.Contains(text, screen);
+            return screen;
+        }
+
+        /// <summary>Clicks the n-th text field of the screen, clears it and types the text.</summary>
+        public void Fill(int field, string text)
+        {
+            Drawn f = EngineHost.Screen.Where(d => d.Kind == "field").ElementAt(field);
+            Do("click " + (f.Rect.x + f.Rect.width / 2) + " " + (f.Rect.y + f.Rect.height / 2),
+                "type " + string.Concat(Enumerable.Repeat("\\b", f.Text.Length)) + text);
         }
 
         /// <summary>The save as the game last wrote it.</summary>

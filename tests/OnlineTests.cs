@@ -16,31 +16,15 @@ namespace EmberGrove.Tests
     {
         const string ClosedPort = "http://127.0.0.1:9/api/coop";
 
-        /// <summary>Steps frames, giving the server time to answer, until the screen shows the text.</summary>
-        static string Until(Game game, string text)
-        {
-            var clock = Stopwatch.StartNew();
-            string screen = game.Screen;
-            while (!screen.Contains(text) && clock.Elapsed.TotalSeconds < 10) { Thread.Sleep(10); game.Do("frames 10"); screen = game.Screen; }
-            Assert.Contains(text, screen);
-            return screen;
-        }
 
-        /// <summary>Clicks the n-th text field of the screen, clears it and types the text.</summary>
-        static void Fill(Game game, int field, string text)
-        {
-            Drawn f = EngineHost.Screen.Where(d => d.Kind == "field").ElementAt(field);
-            game.Do("click " + (f.Rect.x + f.Rect.width / 2) + " " + (f.Rect.y + f.Rect.height / 2),
-                "type " + string.Concat(Enumerable.Repeat("\\b", f.Text.Length)) + text);
-        }
 
         /// <summary>Opens the co-op save and makes a new village; the menu stays open.</summary>
         static string Create(Game game, string name)
         {
             game.Press("협동 저장");
-            Fill(game, 0, name);
+            game.Fill(0, name);
             game.Press("새 마을 저장 만들기");
-            return Until(game, "개인 집 · 농장 · 소지품을 불러왔어요.");
+            return game.Until("개인 집 · 농장 · 소지품을 불러왔어요.");
         }
 
         /// <summary>A change to the save the player makes in the pause menu: the monster health bars off.</summary>
@@ -71,7 +55,7 @@ namespace EmberGrove.Tests
             HideHealthBars(game);
             Assert.Contains("협동 · 저장 대기", game.Screen);
             game.Press("내 협동 저장");
-            Until(game, "서버 저장 완료");
+            game.Until("서버 저장 완료");
             game.Press("닫기");
             Assert.Contains("협동 · 개인 저장", game.Screen);
             Assert.Contains("\"hideMonsterHealth\":true", PlayerPrefs.GetString("Yubelonia.Coop.v1.cache"));
@@ -85,13 +69,13 @@ namespace EmberGrove.Tests
                 code = Regex.Match(Create(first, "하나"), "마을 코드  (\\w+)").Groups[1].Value;
             using var second = Game.Started();
             second.Press("협동 저장");
-            Fill(second, 0, "둘");
-            Fill(second, 1, "IIIIII");
+            second.Fill(0, "둘");
+            second.Fill(1, "IIIIII");
             second.Press("초대 코드로 참가");
-            Until(second, "그 초대 코드의 마을을 찾지 못했어요.");
-            Fill(second, 1, code.ToLowerInvariant());
+            second.Until("그 초대 코드의 마을을 찾지 못했어요.");
+            second.Fill(1, code.ToLowerInvariant());
             second.Press("초대 코드로 참가");
-            string screen = Until(second, "마을 코드  " + code + "   ·   2 / 20명");
+            string screen = second.Until("마을 코드  " + code + "   ·   2 / 20명");
             Assert.Contains("• 하나 · 터 1", screen);
             Assert.Contains("▶ 둘 · 터 2", screen);
         }
@@ -107,7 +91,7 @@ namespace EmberGrove.Tests
                 HideHealthBars(game);
                 game.Press("내 협동 저장");
                 game.Press("서버에 저장하고 혼자 모드로");
-                string solo = Until(game, "label \"17\" @469");
+                string solo = game.Until("label \"17\" @469");
                 Assert.DoesNotContain("협동 · ", solo);
                 Assert.Contains("몬스터 체력바: 켬", PauseMenu(game));
                 game.Do("quit");
@@ -117,7 +101,7 @@ namespace EmberGrove.Tests
             later.Press("이어서 모험하기");
             later.Press("협동 저장");
             later.Press("내 서버 저장 이어하기");
-            Assert.DoesNotContain("서버와 로컬 저장이 달라", Until(later, "개인 집 · 농장 · 소지품을 불러왔어요."));
+            Assert.DoesNotContain("서버와 로컬 저장이 달라", later.Until("개인 집 · 농장 · 소지품을 불러왔어요."));
             later.Press("닫기");
             Assert.Contains("label \"0\" @469", later.Screen);
             Assert.Contains("몬스터 체력바: 끔", PauseMenu(later));
@@ -133,40 +117,40 @@ namespace EmberGrove.Tests
                 game.Press("닫기");
                 HideHealthBars(game);
                 game.Press("내 협동 저장");
-                Until(game, "서버 저장 완료");
+                game.Until("서버 저장 완료");
                 game.Press("아이디 연결 / 복구 코드");
-                Fill(game, 0, user);
-                Fill(game, 1, "correct-horse-1");
+                game.Fill(0, user);
+                game.Fill(1, "correct-horse-1");
                 game.Press("저장에 계정 연결");
-                recovery = Regex.Match(Until(game, "복구 코드: "), "복구 코드: ([A-Z0-9-]+)").Groups[1].Value;
+                recovery = Regex.Match(game.Until("복구 코드: "), "복구 코드: ([A-Z0-9-]+)").Groups[1].Value;
             }
             using (var other = Game.Started())
             {
                 other.Press("협동 저장");
                 other.Press("다른 기기 저장 로그인");
-                Fill(other, 0, user);
-                Fill(other, 1, "correct-horse-1");
+                other.Fill(0, user);
+                other.Fill(1, "correct-horse-1");
                 other.Press("로그인");
-                Until(other, "개인 집 · 농장 · 소지품을 불러왔어요.");
+                other.Until("개인 집 · 농장 · 소지품을 불러왔어요.");
                 other.Press("닫기");
                 Assert.Contains("몬스터 체력바: 끔", PauseMenu(other));
             }
             using var third = Game.Started();
             third.Press("협동 저장");
             third.Press("다른 기기 저장 로그인");
-            Fill(third, 0, user);
-            Fill(third, 1, "brand-new-pass-2");
-            Fill(third, 2, recovery.ToLowerInvariant());
+            third.Fill(0, user);
+            third.Fill(1, "brand-new-pass-2");
+            third.Fill(2, recovery.ToLowerInvariant());
             third.Press("비밀번호 복구");
-            string screen = Until(third, "비밀번호를 바꿨어요.");
+            string screen = third.Until("비밀번호를 바꿨어요.");
             Assert.DoesNotContain(recovery, screen);
             Assert.Matches("복구 코드: [A-Z0-9]{4}-", screen);
-            Fill(third, 1, "correct-horse-1");
+            third.Fill(1, "correct-horse-1");
             third.Press("로그인");
-            Until(third, "아이디 또는 비밀번호가 맞지 않아요.");
-            Fill(third, 1, "brand-new-pass-2");
+            third.Until("아이디 또는 비밀번호가 맞지 않아요.");
+            third.Fill(1, "brand-new-pass-2");
             third.Press("로그인");
-            Until(third, "개인 집 · 농장 · 소지품을 불러왔어요.");
+            third.Until("개인 집 · 농장 · 소지품을 불러왔어요.");
         }
 
         [Fact]
@@ -182,7 +166,7 @@ namespace EmberGrove.Tests
                     Environment.SetEnvironmentVariable("EMBERGROVE_COOP_URL", ClosedPort);
                     HideHealthBars(game);
                     game.Press("내 협동 저장");
-                    Until(game, "서버 저장 대기 · 이 Mac에 안전하게 보관 중");
+                    game.Until("서버 저장 대기 · 이 Mac에 안전하게 보관 중");
                     game.Do("quit");
                     data = game.Data;
                 }
@@ -190,12 +174,12 @@ namespace EmberGrove.Tests
                 later.Press("이어서 모험하기");
                 later.Press("협동 저장");
                 later.Press("내 서버 저장 이어하기");
-                Until(later, "연결되지 않았어요. 이 Mac의 미전송 저장은 보존됩니다.");
+                later.Until("연결되지 않았어요. 이 Mac의 미전송 저장은 보존됩니다.");
                 Assert.Contains("hideMonsterHealth\\\":true", PlayerPrefs.GetString("Yubelonia.Coop.v1.pending"));
                 Environment.SetEnvironmentVariable("EMBERGROVE_COOP_URL", url);
                 later.Press("내 서버 저장 이어하기");
-                Until(later, "개인 집 · 농장 · 소지품을 불러왔어요.");
-                Until(later, "서버 저장 완료");
+                later.Until("개인 집 · 농장 · 소지품을 불러왔어요.");
+                later.Until("서버 저장 완료");
                 Assert.Equal("", PlayerPrefs.GetString("Yubelonia.Coop.v1.pending", ""));
                 later.Press("닫기");
                 Assert.Contains("몬스터 체력바: 끔", PauseMenu(later));

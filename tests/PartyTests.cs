@@ -69,29 +69,15 @@ namespace EmberGrove.Tests
             }
         }
 
-        static string Until(Game game, string text, double seconds = 10)
-        {
-            var clock = Stopwatch.StartNew();
-            string screen = game.Screen;
-            while (!screen.Contains(text) && clock.Elapsed.TotalSeconds < seconds) { Thread.Sleep(10); game.Do("frames 6"); screen = game.Screen; }
-            Assert.Contains(text, screen);
-            return screen;
-        }
 
-        static void Fill(Game game, int field, string text)
-        {
-            Drawn f = EngineHost.Screen.Where(d => d.Kind == "field").ElementAt(field);
-            game.Do("click " + (f.Rect.x + f.Rect.width / 2) + " " + (f.Rect.y + f.Rect.height / 2),
-                "type " + string.Concat(Enumerable.Repeat("\\b", f.Text.Length)) + text);
-        }
 
         /// <summary>P in the village, a name, 새 파티 만들기: the lobby's invitation code.</summary>
         static string Create(Game game, string name)
         {
             game.Do("press p");
-            Fill(game, 0, name);
+            game.Fill(0, name);
             game.Press("새 파티 만들기");
-            return Regex.Match(Until(game, "초대 코드  "), "초대 코드  (\\w+)").Groups[1].Value;
+            return Regex.Match(game.Until("초대 코드  "), "초대 코드  (\\w+)").Groups[1].Value;
         }
 
         static bool Near(float a, float b) { return Mathf.Abs(a - b) < .1f; }
@@ -149,7 +135,7 @@ namespace EmberGrove.Tests
             Assert.Contains("★ 대장", screen);
             Assert.Contains("• 둘째 (나)", screen);
             Assert.Contains("[button 파티장의 출발을 기다리는 중] (disabled)", screen);
-            screen = Until(game, "2 / 6");
+            screen = game.Until("2 / 6");
             Assert.Contains("★ 대장 (나)", screen);
             Assert.Contains("• 둘째", screen);
         }
@@ -160,7 +146,7 @@ namespace EmberGrove.Tests
             using var game = Game.Started();
             Create(game, "대장");
             game.Press("함께 출발");
-            string screen = Until(game, "파티 원정 · 1명 · 1 / 3");
+            string screen = game.Until("파티 원정 · 1명 · 1 / 3");
             Assert.Contains("몬스터 6마리", screen);
             var mobs = new List<Vector2>();
             var health = new List<float>();
@@ -194,14 +180,14 @@ namespace EmberGrove.Tests
             Assert.Contains("구역 정리 완료 · 개인 상자 열기", screen);
             int gold = game.Saved.gold;
             game.Do("press e");
-            screen = Until(game, "개인 보상 · 동전 ");
+            screen = game.Until("개인 보상 · 동전 ");
             int reward = int.Parse(Regex.Match(screen, "개인 보상 · 동전 (\\d+)").Groups[1].Value);
             Assert.Equal(gold + reward, game.Saved.gold);
             for (int i = 0; i < 5; i++) { Thread.Sleep(20); game.Do("frames 12"); }
             Assert.Equal(gold + reward, game.Saved.gold);
             Assert.Single(game.Saved.partyRewardIds);
             game.Press("다음 층으로");
-            Assert.Contains("몬스터 8마리", Until(game, "파티 원정 · 1명 · 2 / 3"));
+            Assert.Contains("몬스터 8마리", game.Until("파티 원정 · 1명 · 2 / 3"));
         }
 
         [Fact]
@@ -212,11 +198,11 @@ namespace EmberGrove.Tests
             string code = Regex.Match(other.Until("초대 코드  "), "초대 코드  (\\w+)").Groups[1].Value;
             using var game = Game.Started();
             game.Do("press p");
-            Fill(game, 1, code);
+            game.Fill(1, code);
             game.Press("코드로 참가");
-            Until(game, "2 / 6");
+            game.Until("2 / 6");
             other.Do("press enter", "frames 12");
-            Until(game, "파티 원정 · 2명 · 1 / 3");
+            game.Until("파티 원정 · 2명 · 1 / 3");
             game.Press("파티 메뉴");
             game.Press("파티 나가기 · 마을로");
             string screen = game.Screen;
@@ -237,16 +223,16 @@ namespace EmberGrove.Tests
                 Environment.SetEnvironmentVariable("EMBERGROVE_PARTY_URL", ClosedPort);
                 game.Do("press p");
                 game.Press("새 파티 만들기");
-                Until(game, "서버에 연결하지 못했습니다. 인터넷 연결을 확인하고 다시 시도해 주세요.");
+                game.Until("서버에 연결하지 못했습니다. 인터넷 연결을 확인하고 다시 시도해 주세요.");
                 Environment.SetEnvironmentVariable("EMBERGROVE_PARTY_URL", url);
                 game.Press("새 파티 만들기");
-                Until(game, "초대 코드  ");
+                game.Until("초대 코드  ");
                 game.Do("press enter");
-                Until(game, "파티 원정 · 1명 · 1 / 3");
+                game.Until("파티 원정 · 1명 · 1 / 3");
                 Environment.SetEnvironmentVariable("EMBERGROVE_PARTY_URL", ClosedPort);
-                Until(game, "연결을 다시 시도하고 있어요…");
+                game.Until("연결을 다시 시도하고 있어요…");
                 game.Do("frames 1100");
-                string screen = Until(game, "연결이 끊어져 마을로 돌아왔습니다. 받은 보상은 저장되었습니다.");
+                string screen = game.Until("연결이 끊어져 마을로 돌아왔습니다. 받은 보상은 저장되었습니다.");
                 Assert.Contains("camera @0,0", screen);
                 Assert.Contains("[button 새 파티 만들기]", screen);
             }
