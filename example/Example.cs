@@ -42,13 +42,19 @@ public static class Example
                     EngineHost.Frames(int.Parse(words[1], CultureInfo.InvariantCulture));
                     break;
                 case "press":
-                    EngineHost.Press(words[1]);
+                    // Keys joined by "+" are down in the same frames.
+                    foreach (string key in words[1].Split('+')) EngineHost.Press(key);
                     EngineHost.Frames(2);
                     break;
                 case "hold":
                     int n = int.Parse(words[2], CultureInfo.InvariantCulture);
-                    EngineHost.Hold(words[1], n);
+                    foreach (string key in words[1].Split('+')) EngineHost.Hold(key, n);
                     EngineHost.Frames(n);
+                    break;
+                case "scroll":
+                    // The wheel turns over the pointer's last point.
+                    EngineHost.Scroll(Coordinate(words[1]));
+                    EngineHost.Frames(2);
                     break;
                 case "click":
                 case "rclick":

@@ -53,13 +53,8 @@ namespace EmberGrove.Tests
 
         static void Near(float expected, float actual) { Assert.True(Math.Abs(expected - actual) < 0.05f, expected + " ≠ " + actual); }
 
-        /// <summary>The mouse wheel over the map; the example has no command for it.</summary>
-        static void Wheel(float by)
-        {
-            EngineHost.MoveMouse(760, 400);
-            EngineHost.Scroll(by);
-            EngineHost.Frames(2);
-        }
+        /// <summary>The mouse wheel over the map: a right click there picks nothing, then the wheel turns.</summary>
+        static void Wheel(Game game, float by) { game.Do("rclick 760 400", "scroll " + by); }
 
         [Fact]
         public void F2OrTheHudButtonOpensTheEditorAndSaveOrCancelGiveTheWorldBack()
@@ -122,11 +117,11 @@ namespace EmberGrove.Tests
             game.Press("확대");
             game.Press("확대");
             Near(Expected(5), LabelX(game, "상인의 집"));
-            Wheel(-2000);
+            Wheel(game, -2000);
             Near(Expected(17), LabelX(game, "상인의 집"));
             game.Press("축소");
             Near(Expected(17), LabelX(game, "상인의 집"));
-            Wheel(1000);
+            Wheel(game, 1000);
             Near(Expected(5), LabelX(game, "상인의 집"));
 
             game.Do("hold d 10");
@@ -217,9 +212,7 @@ namespace EmberGrove.Tests
             Assert.Contains("180 × 100", game.Screen);
             game.Press("실행 취소");
             Assert.Contains("180 × 92", game.Screen);
-            // Ctrl held down with Z: the example's commands hold one key at a time.
-            EngineHost.Hold("leftCtrl", 2);
-            game.Do("press z");
+            game.Do("press leftctrl+z");
             Assert.Contains("180 × 82", game.Screen);
 
             game.Press("저장하고 끝내기");
