@@ -115,7 +115,7 @@ namespace EmberGrove
             for(int z=0;z<=rows;z++)for(int x=0;x<=cols;x++){int i=z*(cols+1)+x; float wx=x-cols*.5f,wy=z-rows*.5f; vertices[i]=new Vector3(wx,wy,0); uv[i]=new Vector2(wx/8,wy/8); float wave=Mathf.PerlinNoise(wx*.07f+10,wy*.07f+10);
                 // Outside the dungeon, the tint shifts from green to warm over the range x =
                 // -15..25 and stays flat beyond it.
-                Color zone=dark?Color.Lerp(new Color(.83f,.89f,.96f),GroveDungeons.Tint(dungeonArea),.15f):Color.Lerp(new Color(.78f,1,.78f),new Color(1.1f,.92f,.65f),Mathf.SmoothStep(-15,25,wx));
+                Color zone=dark?Color.Lerp(new Color(.83f,.89f,.96f),GroveDungeons.Tint(dungeonArea),.15f):Color.Lerp(new Color(.78f,1,.78f),new Color(1.1f,.92f,.65f),Mathf.SmoothStep(0,1,Mathf.InverseLerp(-15,25,wx)));
                 // Noise brightens or darkens the tint by 0.82–1.1×. Alpha is reset afterwards
                 // because scaling the colour also scales alpha.
                 colors[i]=zone*Mathf.Lerp(.82f,1.1f,wave); colors[i].a=1;

@@ -117,7 +117,7 @@ public sealed partial class EmberGrove : MonoBehaviour
    if(visualWeapon==2)point=hand+dir*Mathf.Lerp(.2f,1.6f,f);
    else
    {
-    float ang=(baseAngle+attack-f*65f)*Mathf.Deg2Rad;
+    float ang=(baseAngle+attack-f*65f*(SwingAngle(visualWeapon,attackSequence,the+.01f)<attack?-1:1))*Mathf.Deg2Rad;
     point=hand+new Vector2(Mathf.Cos(ang),Mathf.Sin(ang))*(new float[]{.64f,.72f,.94f,.47f}[visualWeapon]);
    }
    weaponTrail.SetPosition(i,new Vector3(point.x,point.y,-.1f));

@@ -455,7 +455,7 @@ namespace EmberGrove
             p.mealKind = recipe + 1;
             p.mealUntil = Now + 180;
             // The instant amounts are indexed by recipe and capped at the current maximums.
-            hp = Mathf.Min(GroveGrowth.MaxHealth(p), hp + new[] { 6, 2, 4, 0, 10, 0 }[recipe]);
+            hp = Mathf.Min(GroveGrowth.MaxHealth(p), hp + new[] { 6, 0, 4, 0, 10, 0 }[recipe]);
             mp = Mathf.Min(GroveGrowth.MaxMana(p), mp + new[] { 0, 40, 0, 60, 60, 80 }[recipe]);
             return true;
         }

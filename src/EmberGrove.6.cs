@@ -302,7 +302,7 @@ namespace EmberGrove
             // limit from failing through float error.
             return kind==3||(distance>=SpellMin[kind]-.001f&&distance<=SpellMax[kind]+.001f);
         }
-        bool InsideWorld(Vector2 p)=>Mathf.Abs(p.x)<=(dungeon?40:54)&&Mathf.Abs(p.y)<=(dungeon?22:31);
+        bool InsideWorld(Vector2 p)=>Mathf.Abs(p.x)<=MapHalfWidth&&Mathf.Abs(p.y)<=MapHalfHeight;
         bool SpellPointerAllowed(Vector2 screen)
         {
             Vector2 p=new Vector2((screen.x-CanvasOffset.x)/CanvasScale,(Screen.height-screen.y-CanvasOffset.y)/CanvasScale);

@@ -83,7 +83,7 @@ namespace EmberGrove
             mapGhost.transform.localScale = mapBrush >= 7 ? new Vector3(6f, 6f, 1f) : mapBrush == 6 ? Vector3.one * (2.3f / ghost.sprite.bounds.size.x) : mapBrush < 2 || mapBrush == 4 ? Vector3.one * ((mapBrush == 4 ? 3.1f : 2.9f) / ghost.sprite.bounds.size.y) : mapBrush == 2 ? new Vector3(1.4f, 0.6f, 1f) : new Vector3(0.3f, 1.4f, 1f);
             // Green means the spot can be placed on and red means it cannot. The preview is drawn
             // above the map at sorting order 700.
-            ghost.color = CanPlaceMap(at, null) ? new Color(0.65f, 1f, 0.75f, 0.6f) : new Color(1f, 0.3f, 0.3f, 0.6f); ghost.sortingOrder = 700;
+            ghost.color = CanPlaceMap(at, null) && (mapBrush < 7 || CanPlaceRegion(at)) ? new Color(0.65f, 1f, 0.75f, 0.6f) : new Color(1f, 0.3f, 0.3f, 0.6f); ghost.sortingOrder = 700;
         }
         private Vector2 MapScreen(Vector2 world)
         {
@@ -371,6 +371,8 @@ namespace EmberGrove
             // A cell is closed when its lattice point lies within 1.1 of an obstacle centre. Only
             // the 5 × 5 cells around each obstacle are tested, which is enough for that radius.
             foreach (Vector2 o in obstacles) { int ox = Mathf.RoundToInt(o.x), oy = Mathf.RoundToInt(o.y); for (int x=ox-2;x<=ox+2;x++) for(int y=oy-2;y<=oy+2;y++) if(x>=-halfWidth&&x<=halfWidth&&y>=-halfHeight&&y<=halfHeight&&Vector2.Distance(new Vector2(x,y),o)<1.1f) closed[x+halfWidth,y+halfHeight]=true; }
+            // The player's own cell stays open: the player may stand nearer a wall than 1.1.
+            closed[Mathf.RoundToInt(position.x)+halfWidth,Mathf.RoundToInt(position.y)+halfHeight]=false;
             // A breadth-first flood fill runs over the four neighbours of each cell, starting at
             // the dungeon entry (-37, 0).
             HashSet<Vector2Int> reached=new HashSet<Vector2Int>(); Queue<Vector2Int> queue=new Queue<Vector2Int>(); Vector2Int start=new Vector2Int(-37,0);

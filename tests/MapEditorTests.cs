@@ -329,5 +329,28 @@ namespace EmberGrove.Tests
             again.Do(At(-35, 0.5f, -37));
             Assert.Contains("선택됨", again.Screen);
         }
+
+        [Fact]
+        public void AFloorIsSavedWhileThePlayerStandsAgainstAWall()
+        {
+            using var game = Game.Started();
+            game.Press("세계 지도");
+            game.Do("press e", "frames 5", "hold s 50", "hold d 60");
+            game.Press("현재 층 편집");
+            game.Press("저장하고 끝내기");
+            Assert.Contains("맵 배치를 저장했습니다.", game.Screen);
+        }
+
+        [Fact]
+        public void SpellsReachTheGroundThatAWiderMapAdds()
+        {
+            using var game = Game.Started(new Progress { storySeen = true, level = 10, intellect = 2 });
+            game.Do("press f2");
+            game.Press("가로 +20");
+            game.Press("저장하고 끝내기");
+            // East past the old edge at x = 54, then the whirlwind around the player.
+            game.Do("hold d 600", "hold w 40", "hold d 200", "hold s 80", "hold d 200", "press r", "press r", "press r", "rclick 700 400");
+            Assert.Contains("마나  85 / 120", game.Screen);
+        }
     }
 }
