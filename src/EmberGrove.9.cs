@@ -364,7 +364,7 @@ public sealed partial class EmberGrove : MonoBehaviour
             if(generation!=partyGeneration)return;
             if(!state.ok){partyError=state.error;return;}
             partyState=state;
-            if(partyHttp.DefaultRequestHeaders.UserAgent.Count==0)partyHttp.DefaultRequestHeaders.UserAgent.ParseAdd("Yubelonia/0.9.3");
+            partyHttp.DefaultRequestHeaders.UserAgent.ParseAdd("Yubelonia/0.9.3");
             // Sequence restarts at zero and epoch -1 marks that no server epoch has been applied
             // yet for this session.
             partySeq=0;partyEpoch=-1;partyLastGood=Time.unscaledTime;partyNextPoll=0;

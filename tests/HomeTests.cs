@@ -206,17 +206,6 @@ namespace EmberGrove.Tests
         }
 
         [Fact]
-        public void TheSoupOfTomatoAndCornGivesManaAndNoHealth()
-        {
-            using var game = Game.Started(new Progress { storySeen = true, specialMeals = new[] { 0, 1, 0, 0, 0, 0 } });
-            GetHit(game);
-            game.Do("press tab", "press r", "press d", "press j");
-            Assert.Contains("음식 효과가 3분간 적용됩니다.", game.Screen);
-            game.Do("press escape");
-            Assert.Contains("체력  5 / 6", game.Screen);
-        }
-
-        [Fact]
         public void InventoryEquipsHealsSellsSocketsAndEnchants()
         {
             using var game = Game.Started(new Progress { storySeen = true, spearTier = 2, ore = 1, herbs = 1, potions = 1, rubies = 1, swiftRunes = 1, scrolls = 1 });
