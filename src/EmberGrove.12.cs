@@ -108,6 +108,8 @@ public sealed partial class EmberGrove : MonoBehaviour
   weaponTrail.enabled=swinging&&the>.18f&&the<.72f;
   weaponTrail.startColor=new Color(1,.88f,.55f,.95f*(1-the*.65f));
   weaponTrail.endColor=new Color(1,.95f,.8f,0);
+  // Behind the blade is toward lower angles while the swing angle rises, and higher while it falls.
+  float behind=SwingAngle(visualWeapon,attackSequence,the+.01f)<attack?-65f:65f;
   for(int i=0;i<14;i++)
   {
    // f runs 0 to 1 over the 14 trail points; arcs trail 65 degrees behind the blade tip, while the
@@ -117,7 +119,7 @@ public sealed partial class EmberGrove : MonoBehaviour
    if(visualWeapon==2)point=hand+dir*Mathf.Lerp(.2f,1.6f,f);
    else
    {
-    float ang=(baseAngle+attack-f*65f*(SwingAngle(visualWeapon,attackSequence,the+.01f)<attack?-1:1))*Mathf.Deg2Rad;
+    float ang=(baseAngle+attack-f*behind)*Mathf.Deg2Rad;
     point=hand+new Vector2(Mathf.Cos(ang),Mathf.Sin(ang))*(new float[]{.64f,.72f,.94f,.47f}[visualWeapon]);
    }
    weaponTrail.SetPosition(i,new Vector3(point.x,point.y,-.1f));
