@@ -184,20 +184,21 @@ namespace EmberGrove
         /// </summary>
         private Vector2 DungeonEnemyPoint(int i, int count) { if (i == count - 1) return new Vector2(33, 0); int lane = i % 3, pack = i / 3; return new Vector2(-25 + lane * 25 + (pack % 2) * 3, (pack - 1) * 5); }
         private void BuildDungeonChambers() {
-            // Gaps are left where |x - 26| < 3.5, so x = 24 through 27 stay open as a passage
+            // Gaps are left where |x - 26| < 3.5, so x = 24 through 28.5 stay open as a passage
             // through the wall.
             if (room == 1) foreach (float y in new float[] { -9, 9 }) for (float x = 18; x <= 36; x += 1.5f) if (Mathf.Abs(x - 26) >= 3.5f) DungeonRock(new Vector2(x, y));
             if (room == 2) { foreach (float x in new float[] { -7, 7 }) foreach (float y in new float[] { -11, -5, 5, 11 }) DungeonRock(new Vector2(x, y)); MakeTrail(new Vector2(0,-17), new Vector2(0,17), 1.4f); }
             if (room == 3) foreach (float y in new float[] { -12.5f, 12.5f }) for (float x = 19; x <= 37; x += 1.5f) if (Mathf.Abs(x - 33) >= 3) DungeonRock(new Vector2(x, y));
             foreach (float y in new float[] { -12, 12 }) for (float x = -36; x <= -18; x += 1.5f) if (Mathf.Abs(x + 25) >= 3.5f) DungeonRock(new Vector2(x, y));
             foreach (float x in new float[] { -32, 32 }) for (float y = -7; y <= 7; y += 1.5f) if (Mathf.Abs(y) >= 3) DungeonRock(new Vector2(x, y));
-            // The gap side flips with the parity of room + dungeonArea, and the two dividers use
-            // opposite signs, so the path zigzags. Trails are drawn from each side to the gap.
+            // Each divider is open around y = off and, narrower, y = -off. The wider side flips with the
+            // parity of room + dungeonArea, and the two dividers use opposite signs, so the trails,
+            // drawn from each side to the wider gap, zigzag.
             foreach (float x in new float[] { -13, 13 }) { float off = (x < 0 ? 1 : -1) * ((room + dungeonArea) % 2 == 0 ? 7 : -7); for (float y = -22; y <= 22; y += 1.5f) if (Mathf.Abs(y - off) >= 3.3f && Mathf.Abs(y + off) >= 2.8f) DungeonRock(new Vector2(x, y)); MakeTrail(new Vector2(x-9,0), new Vector2(x,off), 1.3f); MakeTrail(new Vector2(x,off), new Vector2(x+9,0), 1.3f); }
             // The border is placed one unit outside the map edge on every side.
             for (float x = -MapHalfWidth; x <= MapHalfWidth; x += 1.5f) { DungeonRock(new Vector2(x, -MapHalfHeight - 1)); DungeonRock(new Vector2(x, MapHalfHeight + 1)); }
             for (float y = -MapHalfHeight; y <= MapHalfHeight; y += 1.5f) { DungeonRock(new Vector2(-MapHalfWidth - 1, y)); DungeonRock(new Vector2(MapHalfWidth + 1, y)); }
-            for (int i = 0; i < 9; i++) { Vector2 p = new Vector2(-32 + i * 8, i % 2 == 0 ? 19 : -19); if (dungeonArea == 0) Tree(p); else { Color c = GroveDungeons.Tint(dungeonArea); var r = ItemDrop(19, p, c); r.transform.localScale *= 2; scenery.Add(r); } }
+            for (int i = 0; i < 9; i++) { Vector2 p = new Vector2(-32 + i * 8, i % 2 == 0 ? 19 : -19); if (dungeonArea == 0) Tree(p); else { var r = ItemDrop(19, p, GroveDungeons.Tint(dungeonArea)); r.transform.localScale *= 2; scenery.Add(r); } }
         }
         /// <summary>
         /// Counts are taken before any adds, so RegisterMapGroup gets this rock's visual and

@@ -8,8 +8,8 @@ namespace EmberGrove
     {
         /// <summary>
         /// Applies one hit and, when hp reaches zero or below, awards growth, saves, drops loot and
-        /// removes the enemy. The enemy is removed from the list before any loot roll, so
-        /// enemies.Count == 0 in those checks means this was the last kill.
+        /// removes the enemy. The enemy is removed from the list before the coin, weapon and armor
+        /// drops, so enemies.Count == 0 in those checks means this was the last kill.
         /// </summary>
         void DamageEnemy(Enemy e, int damage, Vector2 direction, Color color)
         {
@@ -77,12 +77,10 @@ namespace EmberGrove
                 // Tier 2 only comes from clearing room 3 outside a dungeon area. Every other case
                 // gives tier 1.
                 int tier = dungeonArea > 0 ? 1 : room == 3 && enemies.Count == 0 ? 2 : 1;
-                GameObject icon = EquipmentDrop(type, tier,
-                    e.position + Vector2.up * .6f);
                 drops.Add(new Drop
                 {
                     position = e.position + Vector2.up * .6f, weapon = tier,
-                    weaponType = type, body = icon
+                    weaponType = type, body = EquipmentDrop(type, tier, e.position + Vector2.up * .6f)
                 });
             }
             if (enemies.Count == 0 || Random.value < .25f)
@@ -311,7 +309,7 @@ namespace EmberGrove
                 return !dungeon ? "E · 탐험할 던전 선택" : DungeonExitOpen ?
                     (room >= 3 ? "E · 마을로 귀환" : "E · 다음 숲으로") :
                     "적을 모두 처치해야 문이 열려";
-            if (!dungeon && Vector2.Distance(position, VillagePoint(-5, 1)) < 2f)
+            if (AtKitchen)
                 return "E · 요리와 주민 식사";
             if (!dungeon && Vector2.Distance(position, VillagePoint(0, -3)) < 2.4f)
                 return progress.homes >= 3 ? "주민 오두막 3채 완성!"
@@ -422,7 +420,7 @@ namespace EmberGrove
                 return;
             }
             if (dungeon) return;
-            if (Vector2.Distance(position, VillagePoint(-5, 1)) < 2)
+            if (AtKitchen)
             { potBerries = potMushrooms = 0; foodMenu = true; kitchenMenu = true; foodSelection = 0; menuAxisHeld = true; foodMessage = "요리를 만들거나 주민에게 대접해 봐."; }
             else if (Vector2.Distance(position, VillagePoint(0, -3)) < 2.4f)
             {

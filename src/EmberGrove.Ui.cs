@@ -43,9 +43,9 @@ void CloseStory(){recordText="";storyOpen=false;progress.storySeen=true;Save();}
 /// When an unlocked record is shown, advancing closes it at once instead of turning story pages.
 /// </summary>
 void AdvanceStory(){if(recordText.Length>0){CloseStory();return;}if(storyPage<StoryPages.Length-1)storyPage++;else CloseStory();} 
-void DrawStory(){FantasyFrame(new Rect(0,112,1280,578));Text(180,150,950,"유벨로니아 · 세계의 기록",title);GUI.Label(new Rect(180,225,920,335),recordText.Length>0?recordText:StoryPages[storyPage],new GUIStyle(label){fontSize=22,wordWrap=true});Text(180,602,250,recordText.Length>0?"기록 발견 · "+GroveStoryQuest.Count(progress)+" / 3":(storyPage+1)+" / 3",small);
+void DrawStory(){FantasyFrame(new Rect(0,112,1280,578));Text(180,150,950,"유벨로니아 · 세계의 기록",title);GUI.Label(new Rect(180,225,920,335),recordText.Length>0?recordText:StoryPages[storyPage],new GUIStyle(label){fontSize=22,wordWrap=true});Text(180,602,250,recordText.Length>0?"기록 발견 · "+GroveStoryQuest.Count(progress)+" / 3":(storyPage+1)+" / "+StoryPages.Length,small);
  if(GUI.Button(new Rect(690,595,170,48),"닫기",button))CloseStory();
- if(GUI.Button(new Rect(880,595,220,48),recordText.Length>0?"계속하기":storyPage<2?"다음 · "+controls.InteractLabel:"이야기 시작",button))AdvanceStory();}
+ if(GUI.Button(new Rect(880,595,220,48),recordText.Length>0?"계속하기":storyPage<StoryPages.Length-1?"다음 · "+controls.InteractLabel:"이야기 시작",button))AdvanceStory();}
 /// <summary>
 /// All drawing below uses the 1280×800 canvas coordinate space; this matrix maps it to the
 /// letterboxed screen area.
@@ -64,8 +64,8 @@ void OnGUI(){Styles();UnityEngine.GUI.matrix=Matrix4x4.TRS(new Vector3(CanvasOff
  if(dungeon)Text(445,10,160,"던전 "+room+" / 3",small);
  if(dungeon)Text(610,10,160,"남은 적 "+enemies.Count,small);
  if(!dungeon){
-   int[] vals={9,1,2,3,4,5,6,8};string[] txts={progress.gold.ToString(),progress.wood.ToString(),progress.food.ToString(),progress.homes+"/3",progress.questStage>=2?"6":"5",Mathf.RoundToInt(progress.hunger)+"%",progress.expeditions.ToString(),GroveProgression.Damage(progress).ToString()};string[] names={"동전","나무","열매 재료","오두막","주민 수","주민 포만감","탐험 완료","무기 공격력"};
-   for(int i=0;i<vals.Length;i++)CompactResourceCounter(440+i*103,vals[i],txts[i],names[i]);
+   int[] icons={9,1,2,3,4,5,6,8};string[] amounts={progress.gold.ToString(),progress.wood.ToString(),progress.food.ToString(),progress.homes+"/3",progress.questStage>=2?"6":"5",Mathf.RoundToInt(progress.hunger)+"%",progress.expeditions.ToString(),GroveProgression.Damage(progress).ToString()};string[] names={"동전","나무","열매 재료","오두막","주민 수","주민 포만감","탐험 완료","무기 공격력"};
+   for(int i=0;i<icons.Length;i++)CompactResourceCounter(440+i*103,icons[i],amounts[i],names[i]);
  }
  // Book, market, building and conversation screens replace the rest of the HUD, but the top bar
  // above is still drawn.
@@ -89,9 +89,9 @@ void OnGUI(){Styles();UnityEngine.GUI.matrix=Matrix4x4.TRS(new Vector3(CanvasOff
  if(coopActive)Text(235,42,195,coopDirty?"협동 · 저장 대기":"협동 · 개인 저장",small);
  if(!insideHome&&QuickVisible&&GUI.Button(new Rect(20,270,154,40),dungeon?"현재 층 편집":"맵 편집",button))OpenMapEditor();
  if(noticeTime<=0&&!paused&&!foodMenu&&!growthMenu&&!storyOpen&&!dungeonMenu&&!forgeMenu&&!startScreen){
- if(!dungeon&&!insideHome){bool gh=progress.questStage==0||progress.questStage==2||(progress.questStage>=4&&(progress.storyQuest==0||progress.storyQuest==2));
-     Transform v=villagers.Count>0?villagers[0].transform.Find("Artwork"):null;Vector2 rep=v!=null?(Vector2)v.GetComponent<SpriteRenderer>().bounds.center+Vector2.up*(v.GetComponent<SpriteRenderer>().bounds.extents.y+.1f):new Vector2(-2,3);
-     if(gh)QuestMarker(rep);else if(NearVillage(-2,2))WorldLabel(rep,"마을 대표");
+ if(!dungeon&&!insideHome){bool leaderHasQuest=progress.questStage==0||progress.questStage==2||(progress.questStage>=4&&(progress.storyQuest==0||progress.storyQuest==2));
+     Transform leaderArt=villagers.Count>0?villagers[0].transform.Find("Artwork"):null;Vector2 leaderAt=leaderArt!=null?(Vector2)leaderArt.GetComponent<SpriteRenderer>().bounds.center+Vector2.up*(leaderArt.GetComponent<SpriteRenderer>().bounds.extents.y+.1f):new Vector2(-2,3);
+     if(leaderHasQuest)QuestMarker(leaderAt);else if(NearVillage(-2,2))WorldLabel(leaderAt,"마을 대표");
      if(progress.questStage>=2&&NearVillage(5,-2.5f))WorldLabel(VillagePoint(5,-1.5f),progress.forgeLevel==0?"목수 · 대장간 복구":"대장간 · 강화 "+progress.forgeLevel+"/3");
      if(NearVillage(-5,1))WorldLabel(VillagePoint(-5,2),"요리 식탁");
      if(Vector2.Distance(position,VillagePoint(0,-3))<3.5f)WorldLabel(VillagePoint(0,-1.4f),progress.homes<3?"주민 오두막 · 나무 8":"주민 주거지 완성");
@@ -116,7 +116,7 @@ void OnGUI(){Styles();UnityEngine.GUI.matrix=Matrix4x4.TRS(new Vector3(CanvasOff
   if(GUI.Button(new Rect(490,459,300,48),(menuSelection==3?"▶ ":"")+"몬스터 체력바: "+(progress.hideMonsterHealth?"끔":"켬"),button))ToggleMonsterHealth();
   if(GUI.Button(new Rect(490,517,300,48),(menuSelection==4?"▶ ":"")+"저장하고 종료",button))QuitGame();
   if(GUI.Button(new Rect(490,575,300,40),(menuSelection==5?"▶ ":"")+"난이도: "+DifficultyName,button))CycleDifficulty();
-  Text(380,630,650,controls.MenuHelp,small);Text(380,180,650,GroveEquipment.CurrentName(progress)+" · 공격력 "+GroveProgression.Damage(progress)+" · 강화 "+progress.forgeLevel.ToString()+"/3",label);
+  Text(380,630,650,controls.MenuHelp,small);Text(380,180,650,GroveEquipment.CurrentName(progress)+" · 공격력 "+GroveProgression.Damage(progress)+" · 강화 "+progress.forgeLevel+"/3",label);
  }
  if(dungeonMenu||forgeMenu)DrawDungeonMenu();
  DrawGrowth();
@@ -197,7 +197,7 @@ void DrawBook(){Panel(new Rect(0,76,1280,676),new Color(.01f,.02f,.03f,.75f));Wo
   int r=bookChoice;Text(650,250,500,GroveCuisine.Names[r],new GUIStyle(title){fontSize=24});string req="";for(int i=0;i<9;i++)if(GroveCuisine.Ingredients[r,i]>0)req+=CropNames[i]+" "+GroveCuisine.Count(progress,i)+" / "+GroveCuisine.Ingredients[r,i]+"   ";UnityEngine.GUI.Label(new Rect(650,304,500,72),req,new GUIStyle(label){fontSize=16,wordWrap=true});UnityEngine.GUI.Label(new Rect(650,384,500,65),GroveCuisine.Effects[r]+"\n능력 효과 3분 · 다른 요리와 중첩되지 않음",new GUIStyle(small){wordWrap=true});
   if(GUI.Button(new Rect(650,466,240,45),"요리 만들기",button))BookPrimary();if(GUI.Button(new Rect(910,466,240,45),"먹기 · J / X",button))EatRecipe();Text(110,525,1030,"마을 요리 식탁 또는 내 집에서 제작 · 요리는 보관 후 던전에서도 섭취 가능",small);
  }else{for(int i=0;i<13;i++){bool seen=(progress.monsterRecords&(1<<i))!=0;float x=120+(i%3)*340,y=245+(i/3)*50;Sprite s=i<4?art.Monsters[i]:art.DungeonMonsters[i-4];if(seen&&s!=null){Rect q=s.rect;GUI.DrawTextureWithTexCoords(new Rect(x,y,40,44),s.texture,new Rect(q.x/s.texture.width,q.y/s.texture.height,q.width/s.texture.width,q.height/s.texture.height));}Text(x+50,y+9,270,seen?"✓ "+BestiaryNames[i]:"? 미발견",label);}
-  int known=KnownMonsters();Text(120,515,1000,"발견 "+known+" / 13 · 4 / 8 / 13종마다 능력치 포인트와 강화 주문서",small);
+  Text(120,515,1000,"발견 "+KnownMonsters()+" / 13 · 4 / 8 / 13종마다 능력치 포인트와 강화 주문서",small);
   if(GUI.Button(new Rect(120,551,1020,42),progress.bestiaryRewards>=3?"도감 보상 모두 수령":"도감 보상 받기",button))ClaimBestiary();
  }
  GUI.Label(new Rect(110,610,1010,45),bookMessage,new GUIStyle(small){wordWrap=true});Text(110,668,850,"R / LB 분류 변경 · 방향키 선택 · E / A 실행 · ESC / B 닫기",small);

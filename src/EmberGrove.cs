@@ -79,7 +79,6 @@ namespace EmberGrove
             if (controls.Inventory && !paused)
             {
                 foodMenu = true; kitchenMenu = false; foodSelection = 0; menuAxisHeld = true; foodMessage = ""; enchantConfirm = false;
-                enchantConfirm = false;
                 return;
             }
             if (controls.Pause)
@@ -352,7 +351,6 @@ namespace EmberGrove
             Text(110, 143, 500, "소지품", title);
             ResourceCounter(950, 9, progress.gold.ToString(), "동전", 145);
             InventoryFrame(new Rect(105, 202, 225, 360), border); Text(128, 214, 185, "장착 장비", label);
-            WeaponColor(progress.weaponTier);
             string[] wearNames = {GroveEquipment.Weapons[progress.weaponType], "투구", "갑옷", "신발", "장갑"};
             Color shadow = new Color(.2f, .19f, .17f);
             GUI.color = shadow; GUI.DrawTexture(new Rect(187, 258, 62, 66), disc.texture);
@@ -404,8 +402,7 @@ namespace EmberGrove
             for (int i = 0; i < 4; i++) names[5 + i] = GroveEquipment.Material(GroveEquipment.Tier(progress, i)) + " " + GroveEquipment.Weapons[i];
             for (int i = 0; i < 4; i++) names[9 + i] = GroveEquipment.ArmorTier(progress, i) == 0 ? GroveEquipment.Armor[i] :
                 GroveEquipment.Material(GroveEquipment.ArmorTier(progress, i)) + " " + GroveEquipment.Armor[i];
-            int total = 24;
-            for (int i = 0; i < total; i++)
+            for (int i = 0; i < 24; i++)
             {
                 Rect r = new Rect(355 + (i % 6) * 76, 211 + (i / 6) * 76, 70, 70);
                 bool selected = foodSelection == i;
