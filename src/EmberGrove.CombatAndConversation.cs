@@ -46,7 +46,7 @@ namespace EmberGrove
             if (wasInside && choice == 0) EnterHome(room);
             else { if (wasInside) insideHome = false; Village(); FocusEstate(choice); }
             buildingMenu = false; interior = false;
-            buildMessage = (choice == 0 ? "내 집" : choice == 1 ? "창고" : "텃밭") + (level == 0 ? " 건설 완료" : " 확장 완료") + " · " + (choice == 0 ? progress.personalHome + "개 방 · 들어가서 가구 배치 가능" : choice == 1 ? "사망 시 자원 손실 " + (progress.warehouse * 10) + "%p 감소" : progress.garden * 16 + "칸 · 씨앗 심기와 물주기 가능");
+            buildMessage = (choice == 0 ? "내 집" : choice == 1 ? "창고" : "텃밭") + (level == 0 ? " 건설 완료" : " 확장 완료") + " · " + (choice == 0 ? progress.personalHome + "개 방 · 들어가서 가구 배치 가능" : choice == 1 ? "사망 시 자원 손실 " + (progress.warehouse * 10) + "%p 감소" : FarmCapacity + "칸 · 씨앗 심기와 물주기 가능");
             Tell(buildMessage);
             Save();
         }
@@ -158,7 +158,7 @@ namespace EmberGrove
         /// Converts a world point into canvas units; screen y is flipped because IMGUI measures
         /// from the top.
         /// </summary>
-        private Vector2 CombatPoint(Vector2 at)
+        private Vector2 CanvasPoint(Vector2 at)
         { Vector3 screen = Camera.main.WorldToScreenPoint(at); return new Vector2((screen.x - CanvasOffset.x) / CanvasScale, (Screen.height - screen.y - CanvasOffset.y) / CanvasScale); }
 
         private void ToggleMonsterHealth() { progress.hideMonsterHealth = !progress.hideMonsterHealth; Save(); }
@@ -199,7 +199,7 @@ namespace EmberGrove
                 OrnateBar(new Rect(445, 45, 200, 14), guardEnergy/100f, new Color(.48f, .69f, .7f), !progress.shieldEquipped?"방패 미장착":guardBroken>0?"방패 회복 중":guarding?"방어 중":controls.UsingPad?"LT / L2 · 방패":"F 길게 · 방패");
             foreach (Enemy e in enemies)
             {
-                Vector2 point = CombatPoint(e.position + Vector2.up * (EnemyScale(e) * 1.4f + .47f));
+                Vector2 point = CanvasPoint(e.position + Vector2.up * (EnemyScale(e) * 1.4f + .47f));
                 // Bars are drawn only inside the play area, so off-screen monsters and points
                 // under the top HUD are skipped.
                 if (!progress.hideMonsterHealth && point.x > 0 && point.x < 1280 && point.y > 80 && point.y < 744)
@@ -214,7 +214,7 @@ namespace EmberGrove
             { Enemy ev = inspectedMonster; Panel(new Rect(410, 84, 460, progress.hideMonsterHealth ? 38 : 57), new Color(.035f, .045f, .065f, .94f)); var evs = new GUIStyle(label) { alignment = TextAnchor.MiddleCenter }; GUI.Label(new Rect(428, 87, 424, 30), MonsterName(ev), evs); if (!progress.hideMonsterHealth) MonsterHealthBar(new Rect(428, 126, 424, 8), (float)ev.hp / ev.maxHp, ev.boss ? new Color(.78f,.61f,.3f) : ev.rare ? new Color(.6f,.4f,.74f) : new Color(.38f,.35f,.3f), ev.windup > 0); }
             var floating = new GUIStyle(label) { fontSize = 25, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter };
             foreach (CombatNumber number in combatNumbers)
-            { Vector2 point = CombatPoint(number.at); floating.normal.textColor = new Color(1, .9f, .58f, Mathf.Clamp01(number.life * 3)); GUI.Label(new Rect(point.x - 35, point.y - 30, 70, 38), number.amount.ToString(), floating); }
+            { Vector2 point = CanvasPoint(number.at); floating.normal.textColor = new Color(1, .9f, .58f, Mathf.Clamp01(number.life * 3)); GUI.Label(new Rect(point.x - 35, point.y - 30, 70, 38), number.amount.ToString(), floating); }
         }
         private void BeginConversation(string name, string question, string reply, int npc)
         {

@@ -219,7 +219,7 @@ namespace EmberGrove
         private string EstateName(int kind) => kind == 0 ? (progress.personalHome > 0 ? "내 집" : "내 집 건설터") : kind == 1 ? "창고" : "텃밭";
         private void FocusEstate(int kind)
         {
-            estateGuide = kind; Vector2 target = EstatePoint(kind); position = target + Vector2.down * (kind == 2 ? .7f : 2.2f);
+            estateGuide = kind; position = EstatePoint(kind) + Vector2.down * (kind == 2 ? .7f : 2.2f);
             player.transform.position = position; Camera.main.transform.position = new Vector3(position.x, position.y, -10);
         }
         private void UpdateEstateGuide()
@@ -234,18 +234,18 @@ namespace EmberGrove
             if (GUI.Button(new Rect(184, 83, 138, 28), progress.personalHome > 0 ? "내 집 위치 안내" : "내 집 터 찾기", button)) estateGuide = 0;
             if (estateGuide >= 0)
             {
-                Vector2 target = EstatePoint(estateGuide), p = CombatPoint(target + Vector2.up * 2);
+                Vector2 target = EstatePoint(estateGuide), p = CanvasPoint(target + Vector2.up * 2);
                 // When the target is off the visible play area, an arrow label is pinned near the
                 // screen edge instead.
                 if (p.x <= 285 || p.x >= 1210 || p.y <= 120 || p.y >= 650)
                 {
-                    Vector2 d = target - position; string v = Mathf.Abs(d.x) > Mathf.Abs(d.y) ? (d.x > 0 ? "→" : "←") : (d.y > 0 ? "↑" : "↓");
-                    p = new Vector2(Mathf.Clamp(p.x, 340, 1200), Mathf.Clamp(p.y, 150, 640)); GUI.Label(new Rect(p.x - 75, p.y - 15, 150, 28), v + " " + EstateName(estateGuide), new GUIStyle(small) { alignment = TextAnchor.MiddleCenter, normal = { textColor = cream } });
+                    Vector2 d = target - position; string arrow = Mathf.Abs(d.x) > Mathf.Abs(d.y) ? (d.x > 0 ? "→" : "←") : (d.y > 0 ? "↑" : "↓");
+                    p = new Vector2(Mathf.Clamp(p.x, 340, 1200), Mathf.Clamp(p.y, 150, 640)); GUI.Label(new Rect(p.x - 75, p.y - 15, 150, 28), arrow + " " + EstateName(estateGuide), new GUIStyle(small) { alignment = TextAnchor.MiddleCenter, normal = { textColor = cream } });
                 }
             }
             WorldLabel(HomePoint + Vector2.up * (progress.personalHome > 0 ? 4.7f : 1), progress.personalHome > 0 ? "내 집 · 거주 / 꾸미기" : "내 집 건설터 · 아직 미건설");
             WorldLabel(new Vector2(19, -3), progress.warehouse > 0 ? "창고 · 자원 보호" : "창고 건설터 · 아직 미건설");
-            if (NearbyPlot() < 0) WorldLabel(PlotPoint(0) + new Vector2(2, 1.1f), progress.garden > 0 ? "내 텃밭 · " + progress.garden * 16 + "칸" : "텃밭 터 · 아직 미개간");
+            if (NearbyPlot() < 0) WorldLabel(PlotPoint(0) + new Vector2(2, 1.1f), progress.garden > 0 ? "내 텃밭 · " + FarmCapacity + "칸" : "텃밭 터 · 아직 미개간");
             Rect icon = new Rect(102, 188, 14, 14); GUI.color = mint; GUI.DrawTexture(icon, hudIcons.Textures[3]); GUI.color = Color.white;
             GUI.Label(new Rect(118, 186, 38, 18), "내 집", new GUIStyle(small) { fontSize = 10 });
         }

@@ -13,14 +13,14 @@ namespace EmberGrove
         #region Fantasy menu frames
         void EnsureFantasyUI()
         {
-            // The panel texture stands for the whole set, since it is created last but one and all
-            // the styles depend on these textures.
+            // The panel texture stands for the whole set, since every texture and style below is
+            // created in this one call.
             if (fantasyPanelTexture) return;
             // Small stylized diamond used as a soft white marker.
             fantasyDiamondTexture = new Texture2D(32, 32, TextureFormat.RGBA32, false) { filterMode = FilterMode.Bilinear };
             var diamond = new Color[32 * 32];
-            for (var z = 0; z < 32; z++) for (var x = 0; x < 32; x++)
-                diamond[z * 32 + x] = Mathf.Abs(x - 15.5f) + Mathf.Abs(z - 15.5f) <= 15 ? Color.white : Color.clear;
+            for (var y = 0; y < 32; y++) for (var x = 0; x < 32; x++)
+                diamond[y * 32 + x] = Mathf.Abs(x - 15.5f) + Mathf.Abs(y - 15.5f) <= 15 ? Color.white : Color.clear;
             // Apply with makeNoLongerReadable set to true frees the CPU copy of the pixels. After
             // this, SetPixels can no longer be used on the texture.
             fantasyDiamondTexture.SetPixels(diamond); fantasyDiamondTexture.Apply(false, true);
@@ -234,18 +234,18 @@ namespace EmberGrove
                     }
                     else
                     {
-                        var sheet = hudIcons.Textures[20];
-                        cropSprites[frame] = Sprite.Create(sheet, new Rect(0, 0, sheet.width, sheet.height), Vector2.one * .5f, 100);
+                        var icon = hudIcons.Textures[20];
+                        cropSprites[frame] = Sprite.Create(icon, new Rect(0, 0, icon.width, icon.height), Vector2.one * .5f, 100);
                     }
                 }
                 var scale = ready ? 1.1f : plot.readyAt > 0 ? .85f : .65f;
                 // Crops 4 and up switch to the expanded atlas once watered. Before watering they
                 // reuse the seedling frame of the base atlas.
-                var expanded = plot.crop > 3 && stage > 0 ? ExpandedCrop(plot.crop - 4) : cropSprites[frame];
+                var cropSprite = plot.crop > 3 && stage > 0 ? ExpandedCrop(plot.crop - 4) : cropSprites[frame];
                 // The scale is divided by the sprite height, so every crop is drawn at the same
                 // world height whatever its source size. The sort order drops as y rises, so lower
                 // plots draw in front.
-                var crop = Shape("Growing " + CropNames[plot.crop - 1], expanded, point + Vector2.up * .18f, Vector2.one * (scale / expanded.bounds.size.y), Color.white, 100 - Mathf.RoundToInt(point.y * 10));
+                var crop = Shape("Growing " + CropNames[plot.crop - 1], cropSprite, point + Vector2.up * .18f, Vector2.one * (scale / cropSprite.bounds.size.y), Color.white, 100 - Mathf.RoundToInt(point.y * 10));
                 farmVisuals.Add(crop); scenery.Add(crop);
             }
         }

@@ -52,7 +52,7 @@ namespace EmberGrove
                 // Kind 5 is drawn far below everything as a floor layer; other pieces sort by
                 // height, so a piece at y=2 gets order 80 and one at y=-2 gets 120, putting lower
                 // pieces in front.
-                GameObject o=Shape(FurnitureNames[f.kind],image,new Vector2(f.x,f.y),Vector2.one*autoScale,DecorTints[Mathf.Clamp(f.tint,0,3)],f.kind==5?-1900:100-Mathf.RoundToInt(f.y*10));
+                GameObject o=Shape(FurnitureNames[f.kind],image,new Vector2(f.x,f.y),Vector2.one*autoScale,DecorTints[Mathf.Clamp(f.tint,0,DecorTints.Length-1)],f.kind==5?-1900:100-Mathf.RoundToInt(f.y*10));
                 o.transform.rotation=Quaternion.Euler(0,0,f.rotation*90);homeDecor.Add(o);
                 scenery.Add(o);
             }
@@ -77,7 +77,7 @@ namespace EmberGrove
             Rect candidate=new Rect(at-s*.5f,s); if(candidate.Contains(position))return false;
             // Overlap is skipped whenever either piece is kind 5, so that kind can sit under or
             // beneath any other furniture.
-            return !CurrentHomeFurniture.Exists(f=>{if(f.room!=homeRoom||f.kind==5||kind==5)return false;Vector2 o=FurnitureSize(f.kind,f.rotation);return candidate.Overlaps(new Rect(new Vector2(f.x,f.y)-o*.5f,o));});
+            return !CurrentHomeFurniture.Exists(f=>{if(f.room!=homeRoom||f.kind==5||kind==5)return false;Vector2 size=FurnitureSize(f.kind,f.rotation);return candidate.Overlaps(new Rect(new Vector2(f.x,f.y)-size*.5f,size));});
         }
         /// <summary>
         /// Visitors cannot decorate. The cursor starts 1.5 above the player and snaps to the
@@ -143,7 +143,7 @@ namespace EmberGrove
                 // Stick or key input moves the cursor one half-metre cell along the stronger axis,
                 // at most once every 0.12 s.
                 if(controls.Move.magnitude>.4f&&homeStep<=0){homeStep=.12f;homeCursor+=Mathf.Abs(controls.Move.x)>Mathf.Abs(controls.Move.y)?new Vector2(Mathf.Sign(controls.Move.x)*.5f,0):new Vector2(0,Mathf.Sign(controls.Move.y)*.5f);}
-                if(Keyboard.current!=null&&Keyboard.current.tKey.wasPressedThisFrame)placeTint=(placeTint+1)%4;
+                if(Keyboard.current!=null&&Keyboard.current.tKey.wasPressedThisFrame)placeTint=(placeTint+1)%DecorTints.Length;
                 if(controls.NextSpell)placeKind=placeKind%6+1;
                 if((Keyboard.current!=null&&Keyboard.current.kKey.wasPressedThisFrame)||(Gamepad.current!=null&&Gamepad.current.rightShoulder.wasPressedThisFrame))placeRotation=(placeRotation+1)%4;
                 // Clamped after all cursor input so both mouse and stick positions stay one metre
@@ -219,7 +219,7 @@ namespace EmberGrove
             }
             if(decorating)
             {
-                if(GUI.Button(new Rect(930,82,95,42),"색상 "+(placeTint+1),button))placeTint=(placeTint+1)%4;
+                if(GUI.Button(new Rect(930,82,95,42),"색상 "+(placeTint+1),button))placeTint=(placeTint+1)%DecorTints.Length;
                 for(int k=1;k<=6;k++)
                     if(GUI.Button(new Rect(360+(k-1)*94,82,88,42),(placeKind==k?"• ":"")+FurnitureNames[k],button))placeKind=k;
                 FantasyFrame(new Rect(330,685,620,60));
@@ -340,7 +340,7 @@ namespace EmberGrove
         {
             if(!QuickVisible||farmMode||insideHome||controls.UsingPad||spellType==3)return;
             if(!TrySpellAim(out Vector2 aim))return;
-            Vector2 c=CombatPoint(aim);
+            Vector2 c=CanvasPoint(aim);
             bool valid=SpellInRange(spellType,position,aim)&&InsideWorld(aim);
             Color tone=valid?SpellColors[spellType]:new Color(1,.25f,.2f);
             Panel(new Rect(c.x-11,c.y-1,7,2),tone);

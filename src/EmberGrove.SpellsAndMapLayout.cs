@@ -16,8 +16,7 @@ namespace EmberGrove
             if (mana < SpellCosts[spellType]) { Tell("마나가 부족해. 잠시 회복한 뒤 다시 사용해."); return; }
             // The whirlwind, type 3, always centres on the hero; other spells default to 3.5 units
             // ahead when nothing is aimed.
-            var castPoint = spellType == 3 ? position : (aimedAt ?? position + facing * 3.5f);
-            Vector2 target = castPoint;
+            Vector2 target = spellType == 3 ? position : (aimedAt ?? position + facing * 3.5f);
             if (!SpellInRange(spellType, position, target)) { Tell(Vector2.Distance(position, target) < SpellMin[spellType] ? "너무 가깝습니다. 최소 사거리 " + SpellMin[spellType] : "너무 멉니다. 최대 사거리 " + SpellMax[spellType]); return; }
             if (!InsideWorld(target)) { Tell("이 지점에는 마법을 사용할 수 없습니다."); return; }
             // Facing is left unchanged for near-zero offsets, so normalizing a zero-length vector
@@ -49,8 +48,8 @@ namespace EmberGrove
             if (spellType == 3) BeginWeaponMotion();
             var color = SpellColors[spellType];
             if (spellType == 0 && art.Campfire != null)
-                for (int style = 0; style < 3; style++)
-                    Shape("Spell flame", art.Campfire, target + new Vector2((style - 1) * 0.55f, 0f), Vector2.one * (1.5f / art.Campfire.bounds.size.y), Color.white, 180).AddComponent<GroveSpark>().Initialize(Vector2.up * 0.5f, 0.45f);
+                for (int flame = 0; flame < 3; flame++)
+                    Shape("Spell flame", art.Campfire, target + new Vector2((flame - 1) * 0.55f, 0f), Vector2.one * (1.5f / art.Campfire.bounds.size.y), Color.white, 180).AddComponent<GroveSpark>().Initialize(Vector2.up * 0.5f, 0.45f);
             SpawnImpact(target, color, spellType == 1 || spellType == 3 ? 2.8f : 1.9f, spellType == 2 ? 18 : 12);
             if (spellType == 2)
             {
@@ -258,7 +257,7 @@ namespace EmberGrove
                 for (int i = 0; i < g.members.Length; i++)
                 {
                     var m = g.members[i]; if (m.body == null) continue;
-                    m.home = at + (Vector2)(g.memberHomes[i] - g.origin) * scale; m.position = m.home; m.body.transform.position = m.position;
+                    m.home = at + (g.memberHomes[i] - g.origin) * scale; m.position = m.home; m.body.transform.position = m.position;
                     m.body.SetActive(!hidden); m.warning.SetActive(false);
                     if (hidden)
                     {
@@ -455,7 +454,7 @@ namespace EmberGrove
         }
         private string PickMapGroup(Vector2 point)
         {
-            string at = null; int order = int.MinValue;
+            string key = null; int order = int.MinValue;
             foreach (var g in mapGroups.Values)
             {
                 var item = MapFind(g.key); if (item != null && item.hidden) continue;
@@ -465,10 +464,10 @@ namespace EmberGrove
                     var r = o.GetComponent<SpriteRenderer>(); if (r == null) continue;
                     // Picks the topmost sprite under the pointer; on equal orders, the later group
                     // checked wins.
-                    var b = r.bounds; if (b.Contains(new Vector3(point.x, point.y, r.bounds.center.z)) && r.sortingOrder >= order) { at = g.key; order = r.sortingOrder; }
+                    if (r.bounds.Contains(new Vector3(point.x, point.y, r.bounds.center.z)) && r.sortingOrder >= order) { key = g.key; order = r.sortingOrder; }
                 }
             }
-            return at;
+            return key;
         }
     }
 }

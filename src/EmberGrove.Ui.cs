@@ -34,7 +34,7 @@ void WorldLabel(Vector2 at,string text){text=text.Replace("E를 눌러 ","").Rep
   float x=Mathf.Clamp((sp.x-CanvasOffset.x)/CanvasScale-w/2,12,1268-w),y=Mathf.Clamp((Screen.height-sp.y-CanvasOffset.y)/CanvasScale-h,120,680-h);Rect r=new Rect(x,y,w,h);WorldPlaque(r);
  GUI.Label(new Rect(r.x+14,r.y+8,w-28,h-14),text,st);}
 void WorldPlaque(Rect r){FantasyFrame(r);}
-void QuestMarker(Vector2 at){Vector2 c=CombatPoint(at);Rect r=new Rect(c.x-12,c.y-30,24,29);WorldPlaque(r);GUIStyle s=new GUIStyle(label){fontSize=21,fontStyle=FontStyle.Bold,alignment=TextAnchor.MiddleCenter};s.normal.textColor=new Color(1,.25f,.14f);GUI.Label(r,"!",s);}
+void QuestMarker(Vector2 at){Vector2 c=CanvasPoint(at);Rect r=new Rect(c.x-12,c.y-30,24,29);WorldPlaque(r);GUIStyle s=new GUIStyle(label){fontSize=21,fontStyle=FontStyle.Bold,alignment=TextAnchor.MiddleCenter};s.normal.textColor=new Color(1,.25f,.14f);GUI.Label(r,"!",s);}
 /// <summary>
 /// Closing marks the story as seen and saves, whether it was closed from the last page or early.
 /// </summary>
