@@ -22,7 +22,7 @@ namespace EmberGrove
             // clamped to 0..100. A full bar lasts about 16.7 seconds of guarding, and an empty one
             // refills in about 4.5 seconds.
             guardEnergy = Mathf.Clamp(guardEnergy + dt * (guarding ? -6 : 22), 0, 100);
-            // Running out of energy breaks the guard for 1.5 seconds. Line 20 blocks guarding
+            // Running out of energy breaks the guard for 1.5 seconds. The guarding test above blocks
             // again until guardBroken has counted back down to 0.
             if (guardEnergy <= 0 && guarding) { guarding = false; guardBroken = 1.5f; }
             if (heldShield == null) { heldShield = new GameObject("Equipped shield", typeof(SpriteRenderer)); heldShield.GetComponent<SpriteRenderer>().sprite = ShieldSprite; }
@@ -37,7 +37,7 @@ namespace EmberGrove
             // The sorting order drops by 10 per world unit of y, so lower objects draw in front.
             // The base is 145 while guarding and 128 when stowed, and each child sprite gets one
             // more than the last.
-            int order = guarding ? 145 : 128; int ii = 0; foreach (SpriteRenderer shieldImage in heldShield.GetComponentsInChildren<SpriteRenderer>()) shieldImage.sortingOrder = order + ii++ - Mathf.RoundToInt(position.y * 10);
+            int order = guarding ? 145 : 128; int childIndex = 0; foreach (SpriteRenderer shieldImage in heldShield.GetComponentsInChildren<SpriteRenderer>()) shieldImage.sortingOrder = order + childIndex++ - Mathf.RoundToInt(position.y * 10);
         }
         bool TryShieldBlock(Vector2 attacker)
         {
@@ -127,7 +127,7 @@ namespace EmberGrove
             else{MakeTrail(new Vector2(-55,0),new Vector2(55,0));MakeTrail(new Vector2(0,-32),new Vector2(0,32),1.3f);
                 for(int i=1;i<DungeonEntrances.Length;i++)MakeTrail(new Vector2(DungeonEntrances[i].x*.5f,0),DungeonEntrances[i],.8f);
                 // i*17 % 104 and i*13 % 56 give a fixed scatter, so the trees are the same every
-                // build. Trees are kept out of the 20×15 centre, out of 4 units around any
+                // build. Trees are kept out of the 40×30 centre, out of 4 units around any
                 // entrance, and out of 3 units around the main axes where the trails run.
                 for(int i=0;i<55;i++)
                 {Vector2 treePoint=new Vector2(-51+(i*17%104),-28+(i*13%56));if(Mathf.Abs(treePoint.x)<20&&Mathf.Abs(treePoint.y)<15)continue;bool clear=true;foreach(Vector2 entrance in DungeonEntrances)if(Vector2.Distance(entrance,treePoint)<4)clear=false;if(clear&&Mathf.Abs(treePoint.y)>3&&Mathf.Abs(treePoint.x)>3)Tree(treePoint);}}
@@ -138,10 +138,10 @@ namespace EmberGrove
             // A cross-section is placed every half unit, each with 4 vertices. Three quad strips
             // per segment give 18 indices.
             int parts=Mathf.CeilToInt(Vector2.Distance(from,to)*2); Vector3[] vertices=new Vector3[(parts+1)*4]; Vector2[] uv=new Vector2[vertices.Length]; Color[] colors=new Color[vertices.Length]; int[] triangles=new int[parts*18];
-            Vector2 direction=Vector2.Perpendicular((to-from).normalized); int t=0;
+            Vector2 normal=Vector2.Perpendicular((to-from).normalized); int t=0;
             // The centre line swings sideways by up to .45 units over one and a half sine periods.
             // The two outer vertices sit at 1.3× the width and the inner two at 0.7×.
-            for(int i=0;i<=parts;i++){float phase=(float)i/parts;Vector2 center=Vector2.Lerp(from,to,phase)+direction*Mathf.Sin(phase*Mathf.PI*3)*.45f;for(int j=0;j<4;j++){int v=i*4+j;float blend=j switch{0=>-width*1.3f,1=>-width*.7f,2=>width*.7f,_=>width*1.3f};vertices[v]=center+direction*blend;uv[v]=Vector2.zero;
+            for(int i=0;i<=parts;i++){float phase=(float)i/parts;Vector2 center=Vector2.Lerp(from,to,phase)+normal*Mathf.Sin(phase*Mathf.PI*3)*.45f;for(int j=0;j<4;j++){int v=i*4+j;float across=j switch{0=>-width*1.3f,1=>-width*.7f,2=>width*.7f,_=>width*1.3f};vertices[v]=center+normal*across;uv[v]=Vector2.zero;
                 // The outer vertices have alpha 0, so the path fades softly into the ground on
                 // both edges.
                 colors[v]=dungeon&&dungeonArea>0?new Color(.4f,.43f,.45f,j is 0 or 3?0:.24f):new Color(.43f,.32f,.17f,j is 0 or 3?0:.63f);}if(i<parts)for(int j=0;j<3;j++){int v=i*4+j;triangles[t++]=v;triangles[t++]=v+4;triangles[t++]=v+1;triangles[t++]=v+1;triangles[t++]=v+4;triangles[t++]=v+5;}}
@@ -190,14 +190,14 @@ namespace EmberGrove
             // The counts taken here let RegisterMapGroup collect everything added to scenery and
             // obstacles from this point on.
             int before=scenery.Count,collisionBefore=obstacles.Count;
-            string art=own?"player-cottage":"village-cottage";
-            Sprite draw=VillageSprite(art);if(draw==null){ArtProp(5,at,height);return false;}
+            string artName=own?"player-cottage":"village-cottage";
+            Sprite draw=VillageSprite(artName);if(draw==null){ArtProp(5,at,height);return false;}
             Decor(disc,at+Vector2.up*.3f,new Vector2(height*.85f,.7f),new Color(0,0,0,.18f),99-Mathf.RoundToInt(at.y*10));
             GameObject made=Shape(own?"My cottage":HouseNames[id],draw,at,Vector2.one*(height/draw.bounds.size.y),Color.white,100-Mathf.RoundToInt(at.y*10));
             scenery.Add(made);
             // If no open texture exists, open is null and UpdateDoorVisuals keeps the closed
             // sprite.
-            houseDoors.Add(new HouseDoor{id=id,at=at,renderer=made.GetComponent<SpriteRenderer>(),closed=draw,open=VillageSprite(art+"-open",art)});
+            houseDoors.Add(new HouseDoor{id=id,at=at,renderer=made.GetComponent<SpriteRenderer>(),closed=draw,open=VillageSprite(artName+"-open",artName)});
             RegisterMapGroup(own?"home":"house:"+id,5,at,before,collisionBefore);
             return true;
         }
@@ -215,7 +215,7 @@ namespace EmberGrove
             float grove=Mathf.PerlinNoise(at.x*.71f+81,at.y*.83f+47);bool birch=grove>.49f;Sprite made=VillageSprite(birch?"woodland-birch":"woodland-oak");if(made==null)return false;
             // The tree stands 2.5–3.4 units tall, or 2.8–3.7 in a dungeon. Trees with grove above
             // .6 are mirrored.
-            float scale=(dungeon?2.8f:2.5f)+grove*.9f;GameObject tree=Shape(birch?"Birch tree":"Oak tree",made,at,Vector2.one*(scale/made.bounds.size.y),Color.Lerp(Color.white,new Color(.8f,.9f,.77f),grove*.4f),100-Mathf.RoundToInt(at.y*10));scenery.Add(tree);tree.GetComponent<SpriteRenderer>().flipX=grove>.6f;
+            float height=(dungeon?2.8f:2.5f)+grove*.9f;GameObject tree=Shape(birch?"Birch tree":"Oak tree",made,at,Vector2.one*(height/made.bounds.size.y),Color.Lerp(Color.white,new Color(.8f,.9f,.77f),grove*.4f),100-Mathf.RoundToInt(at.y*10));scenery.Add(tree);tree.GetComponent<SpriteRenderer>().flipX=grove>.6f;
             GroveCanopy canopy=tree.AddComponent<GroveCanopy>();canopy.Player=player.transform;canopy.Seed=grove*10;RegisterMapGroup(MapKey("tree",at),birch?1:0,at,before,collisionBefore);return true;
         }
         void UpdateDoorVisuals()
@@ -241,19 +241,19 @@ namespace EmberGrove
         void StartDoorEntry(int id)
         {
             // The flag stops a second press from starting another entry while one is running.
-            if(doorTransition)return;base.StartCoroutine(DoorEntry(id));
+            if(doorTransition)return;StartCoroutine(DoorEntry(id));
         }
         IEnumerator DoorEntry(int id)
         {
             // The door is refreshed before the 0.25 second pause, so the open sprite shows during
             // it.
             doorTransition=true;UpdateDoorVisuals();yield return new WaitForSeconds(.25f);doorTransition=false;
-            if(id<0)EnterHome(0);else EnterResidentHouse(id);doorTransition=false;
+            if(id<0)EnterHome(0);else EnterResidentHouse(id);
         }
         void EnterResidentHouse(int id)
         {
             visitingHouse=id;insideHome=true;homeRoom=0;dungeon=false;decorating=buildingMenu=interior=false;ClearGhost();swingRemaining=0;guarding=false;player.transform.localScale=Vector3.one;
-            if(weaponTrail!=null)((Renderer)weaponTrail).enabled=false;ClearWorld();residentFurnishings.Clear();
+            if(weaponTrail!=null)weaponTrail.enabled=false;ClearWorld();residentFurnishings.Clear();
             // Vary each builder's room slightly so every home has a distinct personal corner.
             residentFurnishings.Add(new HomeFurniture{kind=1,x=-4,y=2,tint=id%4});
             // Even and odd ids put this piece on opposite sides. The tints are offsets of id mod

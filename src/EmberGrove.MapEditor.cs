@@ -28,8 +28,8 @@ namespace EmberGrove
             // the press starts, so a single click places or picks one time.
             Touchscreen touch = Touchscreen.current; bool touchDown = touch != null && touch.primaryTouch.press.isPressed; bool pointerDown = touchDown || (mouse != null && mouse.leftButton.isPressed); bool pointerPressed = (touchDown && touch.primaryTouch.press.wasPressedThisFrame) || (mouse != null && mouse.leftButton.wasPressedThisFrame);
             if (mouse == null && !touchDown) return;
-            // These bounds match the editor's panels: the left toolbar ends at 240, the top bar at
-            // 72 and the bottom bar at 732. Pointer input outside them is ignored.
+            // These bounds follow the editor's panels: the left toolbar ends at 240, with an 8-unit
+            // margin, the top bar at 72 and the bottom bar at 732. Pointer input outside them is ignored.
             Vector2 p = MapMouseCanvas(); bool inMap = p.x > 248f && p.x < 1280f && p.y > 72f && p.y < 732f;
             // A press on a selected habitat's count buttons, which lie inside the map area, is left to the GUI.
             if (mapSelected != null && mapGroups.TryGetValue(mapSelected, out MapGroup habitat) && habitat.kind >= 7 && new Rect(265f, 680f, 273f, 44f).Contains(p)) inMap = false;
@@ -258,9 +258,9 @@ namespace EmberGrove
         {
             // The counts are taken before the clearing is added, so the group knows where its own
             // scenery and obstacles begin.
-            int firstObstacle = scenery.Count; int firstClearingObstacle = obstacles.Count;
+            int firstPart = scenery.Count; int firstBlock = obstacles.Count;
             GameObject clearing = Shape("Monster habitat", disc, center, new Vector2(6f, 6f), new Color(0.8f, 0.35f, 0.15f, 0.18f), -1970); scenery.Add(clearing);
-            RegisterMapGroup(key, kind, center, firstObstacle, firstClearingObstacle);
+            RegisterMapGroup(key, kind, center, firstPart, firstBlock);
             if (!mapGroups.TryGetValue(key, out MapGroup group)) return;
             group.members = members; group.memberHomes = new Vector2[members.Length];
             for (int i = 0; i < members.Length; i++) group.memberHomes[i] = members[i].home;

@@ -26,7 +26,7 @@ public sealed partial class EmberGrove : MonoBehaviour
             return;
         }
         // Coins and experience are both 15 plus 5 per stage, for example stage 3 gives 30. The
-        // displayed text on line 38 and line 114 must use the same formula.
+        // message below and the reward text in DrawMarket must use the same formula.
         progress.gold += 15 + stage * 5;
         progress.wood += 5;
         GroveGrowth.Award(progress, 15 + stage * 5);
@@ -81,8 +81,8 @@ public sealed partial class EmberGrove : MonoBehaviour
             // Tier 0 is the base weapon. The equipped weapon also cannot be sold.
             if(tier==0||i==progress.weaponType){marketMessage="장착 중인 무기와 기본 무기는 판매할 수 없습니다.";return;}
             if(progress.enchants[i]>0||progress.socketGems[i]>0||progress.socketRunes[i]>0){marketMessage="강화나 보석·룬이 적용된 무기는 보호되어 판매되지 않습니다.";return;}
-            // The refund grows with tier, for example tier 2 gives 8*2+4 = 20 coins. Line 140
-            // shows the same formula as the price.
+            // The refund grows with tier, for example tier 2 gives 8*2+4 = 20 coins. The price in
+            // DrawMarket uses the same formula.
             int refund=8*tier+4;
             switch(i){case 0:progress.swordTier=0;break;case 1:progress.axeTier=0;break;case 2:progress.spearTier=0;break;case 3:progress.daggerTier=0;break;}
             progress.gold+=refund;
@@ -126,8 +126,8 @@ public sealed partial class EmberGrove : MonoBehaviour
             int stage=progress.commissionStage;
             // Stage 10 or above means all commissions are done. The guard on the next line keeps
             // the array index from going past that.
-            Text(150,270,900,stage>=10?"개척 의뢰를 모두 마쳤습니다!":(stage+1)+" / 10 · "+Commissions[stage],title);
-            if(stage<10)
+            Text(150,270,900,stage>=Commissions.Length?"개척 의뢰를 모두 마쳤습니다!":(stage+1)+" / "+Commissions.Length+" · "+Commissions[stage],title);
+            if(stage<Commissions.Length)
             {
                 Text(150,330,850,CommissionGoals[stage],label);
                 Text(150,385,850,"보상: 동전 "+(15+stage*5)+" · 나무 5 · 경험치 "+(15+stage*5),small);
@@ -149,14 +149,14 @@ public sealed partial class EmberGrove : MonoBehaviour
                 if(i==marketChoice)Panel(new Rect(r.x,r.y,3,r.height),mint);
                 if(GUI.Button(r,GUIContent.none,GUIStyle.none))marketChoice=i;
             }
-            int i2=marketChoice;
+            int selected=marketChoice;
 
-            WorldPlaque(new Rect(760,257,390,296)); Text(782,278,340,MarketName(i2),new GUIStyle(title){fontSize=23});
+            WorldPlaque(new Rect(760,257,390,296)); Text(782,278,340,MarketName(selected),new GUIStyle(title){fontSize=23});
             string detail = marketTab==0?"제작과 모험에 쓰는 재료입니다.":
-                marketTab==1?"성장 "+CropSeconds[i2]+"초 · 수확 후 씨앗 반환\n"+(i2==5||i2==6?"물을 주면 다시 수확할 수 있습니다.":"수확 후 다시 심을 수 있습니다."):
+                marketTab==1?"성장 "+CropSeconds[selected]+"초 · 수확 후 씨앗 반환\n"+(selected==5||selected==6?"물을 주면 다시 수확할 수 있습니다.":"수확 후 다시 심을 수 있습니다."):
                 marketTab==2?"장착·강화·소켓 무기는 판매 보호\n판매한 무기는 소지품에서 사라집니다.":"보유한 작물을 한 개씩 판매합니다.";
             GUI.Label(new Rect(782,332,340,115),detail,new GUIStyle(label){fontSize=16,wordWrap=true});
-            int price = marketTab==0?SupplyCosts[i2]:marketTab==1?3:marketTab==2?8*GroveEquipment.Tier(progress,i2)+4:CropPrice[i2];
+            int price = marketTab==0?SupplyCosts[selected]:marketTab==1?3:marketTab==2?8*GroveEquipment.Tier(progress,selected)+4:CropPrice[selected];
             if(GUI.Button(new Rect(782,481,340,48),(marketTab<2?"구매 · ":"판매 · ")+price+" 동전",button))MarketTrade();
         }
         Text(132,585,980,marketMessage,new GUIStyle(label){fontSize=16,wordWrap=true});
@@ -183,9 +183,9 @@ public sealed partial class EmberGrove : MonoBehaviour
         // The strike is a half sine over the clip length: 0 at the start, peak at the middle, 0
         // when the timer runs out.
         float strike=Mathf.Sin(Mathf.Clamp01(e.strikeTimer/clipDuration)*Mathf.PI);
-        bool dungeonSlime=dungeonArea>0&&!e.mapSpawned&&e.species==7,dungeonSlug=dungeonArea>0&&!e.mapSpawned&&e.species==3;
+        bool dungeonBat=dungeonArea>0&&!e.mapSpawned&&e.species==7,dungeonMimic=dungeonArea>0&&!e.mapSpawned&&e.species==3;
         bool boss=e.boss;
-        bool familyBoss=boss && GroveDungeons.Family(dungeonArea)==3;
+        bool dragonBoss=boss && GroveDungeons.Family(dungeonArea)==3;
         // side is +1 when the target is to the right, or at the same x, and -1 otherwise. Windup
         // leans away from the target and the strike swings toward it.
         float side=(e.target.x>=e.position.x?1:-1);
@@ -199,17 +199,17 @@ public sealed partial class EmberGrove : MonoBehaviour
             {
                 offset.y+=.20f; rotation=-side*12; pose=new Vector2(.90f,1.15f);
             }
-            else if(e.kind==0||dungeonSlug)
+            else if(e.kind==0||dungeonMimic)
             {
                 pose=new Vector2(1.18f,.78f); offset.y-=.08f;
             }
-            else if(dungeonSlime)
+            else if(dungeonBat)
             {
                 offset.y+=.45f; rotation=-side*15;
             }
             else if(boss)
             {
-                offset.y+=familyBoss?.18f:.28f; rotation=-side*12;
+                offset.y+=dragonBoss?.18f:.28f; rotation=-side*12;
             }
             else
             {
@@ -231,18 +231,18 @@ public sealed partial class EmberGrove : MonoBehaviour
                 pose=new Vector2(1-.18f*strike,1+.25f*strike);
                 offset+=e.attackDirection*strike*.45f; offset.y+=strike*.35f;
             }
-            else if(dungeonSlug)
+            else if(dungeonMimic)
             {
                 pose=new Vector2(1+.20f*strike,1-.16f*strike); rotation=side*strike*18;
                 offset+=e.attackDirection*.35f*strike;
             }
-            else if(dungeonSlime||e.kind==2)
+            else if(dungeonBat||e.kind==2)
             {
                 offset+=e.attackDirection*.6f*strike; rotation=side*strike*28;
             }
             else if(boss)
             {
-                pose=new Vector2(1+.15f*strike,1-.15f*strike); rotation=side*strike*(familyBoss?10:20); offset+=e.attackDirection*.2f*strike;
+                pose=new Vector2(1+.15f*strike,1-.15f*strike); rotation=side*strike*(dragonBoss?10:20); offset+=e.attackDirection*.2f*strike;
             }
             else
             {
@@ -251,7 +251,7 @@ public sealed partial class EmberGrove : MonoBehaviour
         }
         else
         {
-            if(dungeonSlime||familyBoss)
+            if(dungeonBat||dragonBoss)
                 offset.y+=.10f+Mathf.Sin(Time.time*7+e.species)*.09f;
             else if(e.kind==0)
             {
