@@ -20,7 +20,7 @@ namespace EmberGrove
         private sealed class ResidentEpisode {
             public string title;
             public string[] pages;
-            public ResidentEpisode(string t, string a, string b, string c) { title = t; pages = new[] { a, b, c }; }
+            public ResidentEpisode(string title, string first, string second, string third) { this.title = title; pages = new[] { first, second, third }; }
         }
         private sealed class HouseDoor { public int id; public Vector2 at; public SpriteRenderer renderer; public Sprite closed; public Sprite open; }
     }
@@ -45,18 +45,18 @@ namespace EmberGrove
             if (atlas)
             {
                 Color32[] pixels = atlas.GetPixels32();
-                int cell = atlas.width / 4, rows = atlas.height / 2;
+                int cellWidth = atlas.width / 4, cellHeight = atlas.height / 2;
                 for (int i = 0; i < 8; i++)
                 {
                     // Texture rows count up from the bottom. So indices 0 to 3 take the top half
                     // and 4 to 7 the bottom half, each left to right. With a 512x256 atlas, i = 5
                     // starts at x 128, y 0.
-                    int originX = (i % 4) * cell, originY = (1 - i / 4) * rows;
-                    // The bounds start inverted (left = cell, right = 0), so any opaque pixel
-                    // pulls them in. If none is found, the test at 58 fails.
-                    int left = cell, right = 0, bottom = rows, top = 0;
-                    for (int y = 0; y < rows; y++)
-                    for (int x = i >= 6 ? Mathf.RoundToInt(cell * .08f) : 0; x < cell; x++)
+                    int originX = (i % 4) * cellWidth, originY = (1 - i / 4) * cellHeight;
+                    // The bounds start inverted (left = cellWidth, right = 0), so any opaque pixel
+                    // pulls them in. If none is found, the test below fails.
+                    int left = cellWidth, right = 0, bottom = cellHeight, top = 0;
+                    for (int y = 0; y < cellHeight; y++)
+                    for (int x = i >= 6 ? Mathf.RoundToInt(cellWidth * .08f) : 0; x < cellWidth; x++)
                         if (pixels[(originY + y) * atlas.width + originX + x].a > 25)
                         { left = Mathf.Min(left, x); right = Mathf.Max(right, x); bottom = Mathf.Min(bottom, y); top = Mathf.Max(top, y); }
                     // Sprite coordinates are in whole-atlas space, so the cell origin is added

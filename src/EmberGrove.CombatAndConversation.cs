@@ -90,7 +90,7 @@ namespace EmberGrove
         /// level, floored at zero; with warehouse 2 on difficulty 2, 20 food loses ceil(20 * 0.55)
         /// = 11. Difficulty 0 keeps everything.
         /// </summary>
-        private void BeginDefeat() { if (defeated) return; defeated = true; defeatedAt = Time.unscaledTime; health = 0; dash = 0; slashTime = 0; slash.SetActive(false); if (Difficulty > 0) { float retained = Mathf.Max(0, (Difficulty == 2 ? 0.75f : 0.5f) - progress.warehouse * 0.1f); progress.food -= Mathf.CeilToInt(progress.food * retained); progress.wood -= Mathf.CeilToInt(progress.wood * retained); } Save(); sound.Play("death"); }
+        private void BeginDefeat() { if (defeated) return; defeated = true; defeatedAt = Time.unscaledTime; health = 0; dash = 0; slashTime = 0; slash.SetActive(false); if (Difficulty > 0) { float lossFraction = Mathf.Max(0, (Difficulty == 2 ? 0.75f : 0.5f) - progress.warehouse * 0.1f); progress.food -= Mathf.CeilToInt(progress.food * lossFraction); progress.wood -= Mathf.CeilToInt(progress.wood * lossFraction); } Save(); sound.Play("death"); }
         private void Revive() { if (!defeated) return; defeated = false; Village(); mana = GroveGrowth.MaxMana(progress); invincible = 2f; player.transform.rotation = Quaternion.identity; Tell("마을에서 회복했어. 다시 준비해서 출발하자."); }
         private void DrawDefeat()
         {
@@ -118,7 +118,7 @@ namespace EmberGrove
                 // While the quick view is hidden the spear is frozen: its life does not run down
                 // and it cannot hit.
                 if (!QuickVisible) { yield return null; continue; }
-                // Frame time is capped at 0.05 s so a long hitch cannot move the spear up to 0.35
+                // Frame time is capped at 0.05 s so a long hitch cannot move the spear more than 0.35
                 // units in one jump or end its 1.2 s life early.
                 float deltaTime = Mathf.Min(Time.deltaTime, .05f); life -= deltaTime; Vector2 at = previous + direction * deltaTime * 7f;
                 // Damage follows the travelling spear before it is moved,
@@ -211,7 +211,7 @@ namespace EmberGrove
             // Checking Contains hides the panel once the inspected monster has left the enemy
             // list.
             if (inspectedMonster != null && inspectedMonster.hp > 0 && enemies.Contains(inspectedMonster))
-            { Enemy ev = inspectedMonster; Panel(new Rect(410, 84, 460, progress.hideMonsterHealth ? 38 : 57), new Color(.035f, .045f, .065f, .94f)); var evs = new GUIStyle(label) { alignment = TextAnchor.MiddleCenter }; GUI.Label(new Rect(428, 87, 424, 30), MonsterName(ev), evs); if (!progress.hideMonsterHealth) MonsterHealthBar(new Rect(428, 126, 424, 8), (float)ev.hp / ev.maxHp, ev.boss ? new Color(.78f,.61f,.3f) : ev.rare ? new Color(.6f,.4f,.74f) : new Color(.38f,.35f,.3f), ev.windup > 0); }
+            { Enemy monster = inspectedMonster; Panel(new Rect(410, 84, 460, progress.hideMonsterHealth ? 38 : 57), new Color(.035f, .045f, .065f, .94f)); var nameStyle = new GUIStyle(label) { alignment = TextAnchor.MiddleCenter }; GUI.Label(new Rect(428, 87, 424, 30), MonsterName(monster), nameStyle); if (!progress.hideMonsterHealth) MonsterHealthBar(new Rect(428, 126, 424, 8), (float)monster.hp / monster.maxHp, monster.boss ? new Color(.78f,.61f,.3f) : monster.rare ? new Color(.6f,.4f,.74f) : new Color(.38f,.35f,.3f), monster.windup > 0); }
             var floating = new GUIStyle(label) { fontSize = 25, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter };
             foreach (CombatNumber number in combatNumbers)
             { Vector2 point = CanvasPoint(number.at); floating.normal.textColor = new Color(1, .9f, .58f, Mathf.Clamp01(number.life * 3)); GUI.Label(new Rect(point.x - 35, point.y - 30, 70, 38), number.amount.ToString(), floating); }
@@ -281,16 +281,16 @@ namespace EmberGrove
             Panel(new Rect(0, 112, 1280, 578), new Color(.01f, .02f, .03f, .25f));
             WorldPlaque(new Rect(40, 425, 1200, 325));
             // In resident stories, odd pages are spoken by the player.
-            bool player = conversationStep == 0 || (residentStoryId >= 0 && residentStoryPage % 2 == 1);
-            DrawPortrait(new Rect(65, 450, 185, 225), art.Sprites[0], player);
-            DrawPortrait(new Rect(1030, 450, 185, 225), art.Villagers[conversationNpc], !player);
+            bool playerSpeaking = conversationStep == 0 || (residentStoryId >= 0 && residentStoryPage % 2 == 1);
+            DrawPortrait(new Rect(65, 450, 185, 225), art.Sprites[0], playerSpeaking);
+            DrawPortrait(new Rect(1030, 450, 185, 225), art.Villagers[conversationNpc], !playerSpeaking);
             Text(85, 687, 160, "주인공", label); Text(1045, 687, 170, conversationName, label);
-            Text(285, 452, 710, player ? "주인공" : conversationName, title);
-            GUI.Label(new Rect(285, 505, 700, 150), residentStoryId >= 0 && conversationStep > 0 ? residentStoryPages[residentStoryPage] : player ? conversationQuestion : conversationReply, new GUIStyle(label) { fontSize = 21, wordWrap = true });
-            if (pendingQuest && !player)
+            Text(285, 452, 710, playerSpeaking ? "주인공" : conversationName, title);
+            GUI.Label(new Rect(285, 505, 700, 150), residentStoryId >= 0 && conversationStep > 0 ? residentStoryPages[residentStoryPage] : playerSpeaking ? conversationQuestion : conversationReply, new GUIStyle(label) { fontSize = 21, wordWrap = true });
+            if (pendingQuest && !playerSpeaking)
             { if (GUI.Button(new Rect(570, 677, 200, 48), (questChoice == 0 ? "▶ " : "") + (questReport ? "보상 받기" : "수락"), button)) ChooseQuest(true);
               if (GUI.Button(new Rect(790, 677, 200, 48), (questChoice == 1 ? "▶ " : "") + (questReport ? "다음에" : "거절"), button)) ChooseQuest(false); }
-            else if (GUI.Button(new Rect(800, 677, 190, 48), residentStoryId >= 0 ? (conversationStep == 0 || residentStoryPage < residentStoryPages.Length - 1 ? "계속" : "대화 마치기") : player ? "계속" : "대화 마치기", button)) AdvanceConversation();
+            else if (GUI.Button(new Rect(800, 677, 190, 48), residentStoryId >= 0 ? (conversationStep == 0 || residentStoryPage < residentStoryPages.Length - 1 ? "계속" : "대화 마치기") : playerSpeaking ? "계속" : "대화 마치기", button)) AdvanceConversation();
             Text(285, 725, 700, residentStoryId >= 0 ? residentStoryTitle + " · " + (conversationStep == 0 ? 0 : residentStoryPage + 1) + " / 3" : controls.MenuHelp, small);
         }
 

@@ -79,18 +79,18 @@ public sealed partial class EmberGrove : MonoBehaviour
   bool swinging=swingRemaining>0;
   // Normalised swing progress from 0 to 1; the .01 floor avoids dividing by zero when the duration
   // is zero.
-  float the=swinging?1-swingRemaining/Mathf.Max(.01f,swingDuration):0;
+  float swingProgress=swinging?1-swingRemaining/Mathf.Max(.01f,swingDuration):0;
   Vector2 dir=swinging?swingFacing:facing;
   float baseAngle=Mathf.Atan2(dir.y,dir.x)*Mathf.Rad2Deg;
-  float attack=swinging?SwingAngle(visualWeapon,attackSequence,the):30;
-  float strikeReach=swinging&&visualWeapon==2?GroveLimbRig.ActionCurve(the)*.55f:0;
-  Vector2 actionToward=swinging?dir*GroveLimbRig.ActionCurve(the)*.18f:Vector2.zero;
+  float swingAngle=swinging?SwingAngle(visualWeapon,attackSequence,swingProgress):30;
+  float strikeReach=swinging&&visualWeapon==2?GroveLimbRig.ActionCurve(swingProgress)*.55f:0;
+  Vector2 actionToward=swinging?dir*GroveLimbRig.ActionCurve(swingProgress)*.18f:Vector2.zero;
   Vector2 hand=position+new Vector2(dir.x<0?-.15f:.15f,.22f)+actionToward+dir*strikeReach;
   Transform art=player.transform.Find("Artwork");
   if(art!=null)
   {
-   art.localRotation=Quaternion.Euler(0,0,swinging?-dir.x*GroveLimbRig.ActionCurve(the)*7f:0);
-   art.localPosition=new Vector3(0,-.38f,0)+(Vector3)(swinging?dir*GroveLimbRig.ActionCurve(the)*.18f:Vector2.zero);
+   art.localRotation=Quaternion.Euler(0,0,swinging?-dir.x*GroveLimbRig.ActionCurve(swingProgress)*7f:0);
+   art.localPosition=new Vector3(0,-.38f,0)+(Vector3)(swinging?dir*GroveLimbRig.ActionCurve(swingProgress)*.18f:Vector2.zero);
   }
   GroveLimbRig attackRig=player.GetComponentInChildren<GroveLimbRig>();
   // When a limb rig exists its grip point overrides the estimated hand position, keeping the
@@ -98,18 +98,18 @@ public sealed partial class EmberGrove : MonoBehaviour
   if(attackRig!=null)hand=(Vector2)attackRig.GripWorld(dir.x<0)+dir*strikeReach;
   heldWeapon.transform.position=hand;
   // The sprite is drawn diagonally, so the offset lines its blade up with the aim: -135 for types
-  // 0 and 3, 45 otherwise; e.g. facing right with attack 30 on type 0 gives 0+30+135=165 degrees.
-  heldWeapon.transform.rotation=Quaternion.Euler(0,0,baseAngle+attack-(visualWeapon==0||visualWeapon==3?-135:45));
+  // 0 and 3, 45 otherwise; e.g. facing right with swing angle 30 on type 0 gives 0+30+135=165 degrees.
+  heldWeapon.transform.rotation=Quaternion.Euler(0,0,baseAngle+swingAngle-(visualWeapon==0||visualWeapon==3?-135:45));
   // Sorting by y makes sprites lower on screen draw in front; the same 10-per-unit scheme is used
   // for footprints and fences.
   heldWeapon.GetComponent<SpriteRenderer>().sortingOrder=130-Mathf.RoundToInt(position.y*10);
   // The trail shows only in the middle of the swing, between 18% and 72% progress, when the blade
   // moves fastest.
-  weaponTrail.enabled=swinging&&the>.18f&&the<.72f;
-  weaponTrail.startColor=new Color(1,.88f,.55f,.95f*(1-the*.65f));
+  weaponTrail.enabled=swinging&&swingProgress>.18f&&swingProgress<.72f;
+  weaponTrail.startColor=new Color(1,.88f,.55f,.95f*(1-swingProgress*.65f));
   weaponTrail.endColor=new Color(1,.95f,.8f,0);
   // Behind the blade is toward lower angles while the swing angle rises, and higher while it falls.
-  float behind=SwingAngle(visualWeapon,attackSequence,the+.01f)<attack?-65f:65f;
+  float behind=SwingAngle(visualWeapon,attackSequence,swingProgress+.01f)<swingAngle?-65f:65f;
   for(int i=0;i<14;i++)
   {
    // f runs 0 to 1 over the 14 trail points; arcs trail 65 degrees behind the blade tip, while the
@@ -119,7 +119,7 @@ public sealed partial class EmberGrove : MonoBehaviour
    if(visualWeapon==2)point=hand+dir*Mathf.Lerp(.2f,1.6f,f);
    else
    {
-    float ang=(baseAngle+attack-f*behind)*Mathf.Deg2Rad;
+    float ang=(baseAngle+swingAngle-f*behind)*Mathf.Deg2Rad;
     point=hand+new Vector2(Mathf.Cos(ang),Mathf.Sin(ang))*(new float[]{.64f,.72f,.94f,.47f}[visualWeapon]);
    }
    weaponTrail.SetPosition(i,new Vector3(point.x,point.y,-.1f));
@@ -131,10 +131,10 @@ public sealed partial class EmberGrove : MonoBehaviour
   Rect map=new Rect(58,190,795,420);
   Panel(new Rect(map.x-3,map.y-3,map.width+6,map.height+6),fantasyGold);
   if(landscapeMap!=null)GUI.DrawTexture(map,landscapeMap,ScaleMode.StretchToFill);else Panel(map,new Color(.77f,.71f,.55f));
-  GUIStyle ocean=new GUIStyle(small){fontSize=12,alignment=TextAnchor.MiddleCenter};ocean.normal.textColor=new Color(.3f,.25f,.17f);
-  GUI.Label(new Rect(670,590,160,20),"유벨로니아 대륙",ocean);
+  GUIStyle mapLabel=new GUIStyle(small){fontSize=12,alignment=TextAnchor.MiddleCenter};mapLabel.normal.textColor=new Color(.3f,.25f,.17f);
+  GUI.Label(new Rect(670,590,160,20),"유벨로니아 대륙",mapLabel);
   Vector2 compass=new Vector2(818,224);FantasyDiamond(compass,9);Panel(new Rect(817,202,2,45),new Color(.38f,.3f,.17f));Panel(new Rect(796,223,45,2),new Color(.38f,.3f,.17f));
-  GUI.Label(new Rect(807,190,24,20),"N",ocean);
+  GUI.Label(new Rect(807,190,24,20),"N",mapLabel);
   if(GUI.Button(new Rect(385,470,142,34),"피난 마을로 귀환",button)){dungeonMenu=false;Village();}
  }
  void MapLine(Vector2 from,Vector2 to,Color color)
@@ -153,17 +153,17 @@ public sealed partial class EmberGrove : MonoBehaviour
   // The first three points chain in order; later points connect to their family parent, so index 0
   // is the root.
   for(int index=1;index<MapPoints.Length;index++){int parent=index<=3?index-1:GroveDungeons.Family(index);MapLine(origin+MapPoints[parent],origin+MapPoints[index],index==dungeonChoice?new Color(.48f,.27f,.1f,.85f):new Color(.38f,.3f,.19f,.22f));}
-  for(int displayIndex=0;displayIndex<MapPoints.Length;displayIndex++){Vector2 global=origin+MapPoints[displayIndex];bool unlocked=GroveJourney.Unlocked(progress,displayIndex);bool chosen=dungeonChoice==displayIndex;
-   if(chosen){FantasyDiamond(global,26);FantasyDiamond(new Vector2(global.x,global.y-26),5);}
-   FantasyDiamond(global,chosen?19:15);
-   GUIStyle number=new GUIStyle(small){fontSize=12,alignment=TextAnchor.MiddleCenter};number.normal.textColor=unlocked?new Color(.15f,.22f,.17f):new Color(.44f,.4f,.33f);GUI.Label(new Rect(global.x-20,global.y-12,40,24),(displayIndex+1).ToString("00"),number);
+  for(int displayIndex=0;displayIndex<MapPoints.Length;displayIndex++){Vector2 spot=origin+MapPoints[displayIndex];bool unlocked=GroveJourney.Unlocked(progress,displayIndex);bool chosen=dungeonChoice==displayIndex;
+   if(chosen){FantasyDiamond(spot,26);FantasyDiamond(new Vector2(spot.x,spot.y-26),5);}
+   FantasyDiamond(spot,chosen?19:15);
+   GUIStyle number=new GUIStyle(small){fontSize=12,alignment=TextAnchor.MiddleCenter};number.normal.textColor=unlocked?new Color(.15f,.22f,.17f):new Color(.44f,.4f,.33f);GUI.Label(new Rect(spot.x-20,spot.y-12,40,24),(displayIndex+1).ToString("00"),number);
    GUIStyle spotButton=new GUIStyle(button){fontSize=14};
    if(chosen){spotButton.normal.background=fantasyHoverTexture;spotButton.normal.textColor=new Color(1,.88f,.57f);}else if(!unlocked)spotButton.normal.textColor=new Color(.58f,.6f,.52f);
-   if(GUI.Button(new Rect(global.x-72,global.y+16,144,32),GroveDungeons.Names[displayIndex],spotButton)){dungeonChoice=displayIndex;dungeonMessage="";}
-   if(!unlocked){GUIStyle seal=new GUIStyle(small){fontSize=11,alignment=TextAnchor.MiddleCenter};seal.normal.textColor=new Color(.35f,.25f,.18f);GUI.Label(new Rect(global.x-45,global.y-39,90,20),"봉인된 지역",seal);}
+   if(GUI.Button(new Rect(spot.x-72,spot.y+16,144,32),GroveDungeons.Names[displayIndex],spotButton)){dungeonChoice=displayIndex;dungeonMessage="";}
+   if(!unlocked){GUIStyle seal=new GUIStyle(small){fontSize=11,alignment=TextAnchor.MiddleCenter};seal.normal.textColor=new Color(.35f,.25f,.18f);GUI.Label(new Rect(spot.x-45,spot.y-39,90,20),"봉인된 지역",seal);}
    // Clicking the diamond itself, not only the name button, also selects a spot; the event is
    // consumed so controls drawn later do not react to it.
-   if(Event.current.type==EventType.MouseDown&&new Rect(global.x-23,global.y-22,46,38).Contains(Event.current.mousePosition)){dungeonChoice=displayIndex;dungeonMessage="";Event.current.Use();}
+   if(Event.current.type==EventType.MouseDown&&new Rect(spot.x-23,spot.y-22,46,38).Contains(Event.current.mousePosition)){dungeonChoice=displayIndex;dungeonMessage="";Event.current.Use();}
   }
   FantasyFrame(new Rect(870,190,350,423));int choice=dungeonChoice;Text(892,208,300,"탐험 목적지 · "+(choice+1).ToString("00"),small);Text(890,246,310,GroveDungeons.Names[choice],new GUIStyle(title){fontSize=27});
   GUI.Label(new Rect(890,300,300,60),GroveDungeons.Themes[choice],new GUIStyle(label){wordWrap=true});Text(890,370,310,choice==0?"숲 의뢰 · 목수 · 기록":"재료 · "+GroveDungeons.MaterialFor(choice),label);
@@ -301,7 +301,7 @@ public sealed partial class EmberGrove : MonoBehaviour
   else
   {
    HabitatPatch(at,new Vector2(5,3.8f),new Color(.33f,.35f,.32f,.65f),seed,-1985);
-   for(int i=0;i<9;i++){float a=i*Mathf.PI*2/9;Vector2 og=at+new Vector2(Mathf.Cos(a)*4.5f,Mathf.Sin(a)*3.5f);GameObject o=ItemDrop(19,og,new Color(.65f,.76f,.8f));o.transform.localScale=Vector3.one*(1.2f+i%3*.45f);o.GetComponent<SpriteRenderer>().sortingOrder=100-Mathf.RoundToInt(og.y*10);scenery.Add(o);}
+   for(int i=0;i<9;i++){float a=i*Mathf.PI*2/9;Vector2 rockAt=at+new Vector2(Mathf.Cos(a)*4.5f,Mathf.Sin(a)*3.5f);GameObject rock=ItemDrop(19,rockAt,new Color(.65f,.76f,.8f));rock.transform.localScale=Vector3.one*(1.2f+i%3*.45f);rock.GetComponent<SpriteRenderer>().sortingOrder=100-Mathf.RoundToInt(rockAt.y*10);scenery.Add(rock);}
   }
  }
 }
