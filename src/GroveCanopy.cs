@@ -17,7 +17,7 @@ namespace EmberGrove
             if (surface == null || Player == null) return;
             Vector3 local = Player.position - transform.position;
             float height = surface.bounds.size.y, width = surface.bounds.size.x;
-            // Under means above the pivot, within height plus 0.3 and inside 45% of half-widths
+            // Under means 0.15 to height plus 0.3 above the pivot, and within 45% of the full width
             // each side.
             bool under = local.y > 0.15f && local.y < height + 0.3f && Mathf.Abs(local.x) < width * 0.45f;
             // Fades at 3 alpha per second, so full to 0.32 takes about 0.23 s.

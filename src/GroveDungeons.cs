@@ -19,7 +19,7 @@ namespace EmberGrove
         /// <summary>
         /// Takes a family index (1 to 3), not an area index. Any other value counts as 0.
         /// </summary>
-        public static int Count(Progress p,int area){return area==3?p.adamantium:area==2?p.orichalcum:area==1?p.mithril:0;}
+        public static int Count(Progress p,int family){return family==3?p.adamantium:family==2?p.orichalcum:family==1?p.mithril:0;}
         /// <summary>
         /// Area 0 and out-of-range areas or rooms give nothing. Room 3 pays 5 ore and rooms 1-2 pay
         /// 2, added to the family's ore.
@@ -51,10 +51,10 @@ namespace EmberGrove
             int target=NextTier(p,slot),material=target-1;if(target>4)return "이미 최고 재질의 장비야.";
             // Coins scale as target*10. For example, a tier 3 craft costs 6 orichalcum and 30
             // coins.
-            int ore=target*10;if(Count(p,material)<6||p.gold<ore)return Materials[material]+" 6개와 동전 "+ore+"개가 필요해.";
+            int coins=target*10;if(Count(p,material)<6||p.gold<coins)return Materials[material]+" 6개와 동전 "+coins+"개가 필요해.";
             // Ore and coins are taken before the loot call. A duplicate result is only refunded as
             // coins by LootWeapon or LootArmor.
-            if(material==1)p.mithril-=6;else if(material==2)p.orichalcum-=6;else p.adamantium-=6;p.gold-=ore;
+            if(material==1)p.mithril-=6;else if(material==2)p.orichalcum-=6;else p.adamantium-=6;p.gold-=coins;
             return slot>=4?GroveEquipment.LootArmor(p,slot-4,target):GroveEquipment.LootWeapon(p,slot,target);
         }
     }
