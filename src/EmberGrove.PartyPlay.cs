@@ -26,8 +26,8 @@ public sealed partial class EmberGrove : MonoBehaviour {
             // above 0 as a new action.
             if(person.swing>previousSwing){var rig=body.GetComponentInChildren<GroveLimbRig>();if(rig!=null)rig.Strike(.35f);SpawnImpact(new Vector2(person.x,person.y)+new Vector2(person.fx,person.fy),cream,.65f,5);if(person.id==state.you){BeginWeaponMotion();sound.Play("sword");}}
             partySwings[person.id]=person.swing;
-            partyMagics.TryGetValue(person.id,out previousSwing);
-            if(person.magic>previousSwing){DrawBolt(new Vector2(person.x,person.y),new Vector2(person.sx,person.sy),new Color(.5f,.7f,1));SpawnImpact(new Vector2(person.sx,person.sy),new Color(.5f,.65f,1),2.5f,16);sound.Play("lightning");}
+            partyMagics.TryGetValue(person.id,out var previousMagic);
+            if(person.magic>previousMagic){DrawBolt(new Vector2(person.x,person.y),new Vector2(person.sx,person.sy),new Color(.5f,.7f,1));SpawnImpact(new Vector2(person.sx,person.sy),new Color(.5f,.65f,1),2.5f,16);sound.Play("lightning");}
             partyMagics[person.id]=person.magic;
         }
         // Bodies of players absent from this state are destroyed. The key list is copied because
