@@ -445,14 +445,6 @@ namespace EmberGrove
         bool Near(float x, float y)
         { return Vector2.Distance(position, new Vector2(x, y)) < 1.6f; }
 
-        static Color WeaponColor(int tier)
-        {
-            if (tier >= 4) return new Color(1, .75f, .2f);
-            if (tier == 3) return new Color(.8f, .4f, 1);
-            if (tier == 2) return Color.cyan;
-            return Color.white;
-        }
-
         GameObject EquipmentDrop(int type, int tier, Vector2 at)
         {
             Texture2D sheet = hudIcons.Equipment(type, tier);
